@@ -1,0 +1,7 @@
+namespace PrileVan.Common.Base.Models.Dtos.WhseStock
+{
+    public class WhseStockDto : WhseStockChangeItemDto
+    {
+        public double count { get; set; }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+
+namespace PrileVan.Common.Base.Models.Dtos.Pay
+{
+    /// <summary>
+    /// 构建支付宝支付H5
+    /// </summary>
+    public class BuildAlipayPayH5InputDto
+    {
+        /// <summary>
+        /// 订单号
+        /// </summary>
+        public string order_no { get; set; }
+        /// <summary>
+        /// 支付金额
+        /// </summary>
+        public decimal pay_amount { get; set; }
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string remark { get; set; }
+
+        /// <summary>
+        /// 异步通知地址
+        /// </summary>
+        public string notify_url { get; set; }
+
+        /// <summary>
+        /// 返回地址
+        /// </summary>
+        public string return_url { get; set; }
+        /// <summary>
+        /// 额外参数
+        /// </summary>
+        public Dictionary<string, string> extend_attributes { get; set; }
+    }
+}

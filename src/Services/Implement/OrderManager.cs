@@ -1,0 +1,39 @@
+using PrileVan.Common.Base.Models.Entitys.Stores;
+using PrileVan.Common.Base.Models.Entitys.Trade;
+using PrileVan.Common.Base.Services.Interface;
+using PrileVan.Core.Dependency;
+using System;
+using PrileVan.Common.Base.Helpers;
+using PrileVan.Common.Base.Models.Dtos.Order;
+using PrileVan.Common.Base.Models.Entitys.Member;
+using PrileVan.Common.Base.Models.Entitys.Order;
+using PrileVan.Core.Configs;
+using PrileVan.Core.Domain;
+using PrileVan.Core.Exceptions;
+using PrileVan.Core.Helper;
+using PrileVan.EntityFrameworkCore.Repositories;
+using PrileVan.Core.Enums.Common;
+
+namespace PrileVan.Common.Base.Services.Implement
+{
+    /// <summary>
+    /// 订单业务类
+    /// </summary>
+    public class OrderManager : IOrderManager, IDependency
+    {
+        /// <summary>
+        /// 销售资金流水单号
+        /// </summary>
+        /// <returns></returns>
+        public string GetFlowSerialNo()
+        {
+            var now = DateTime.Now;
+            var nstr = now.ToString("yyMMddHHmmss");
+            var cache_key = "sto_order_flow_serial_no:" + nstr;
+            long reqNo = RedisHelper.IncrBy(cache_key, 1);
+            RedisHelper.Expire(cache_key, TimeSpan.FromMinutes(1));
+            return "F" + nstr + reqNo.ToString().PadLeft(5, '0');
+        }
+    }
+
+}
