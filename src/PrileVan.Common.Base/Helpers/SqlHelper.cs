@@ -108,7 +108,7 @@ namespace PrileVan.Common.Base.Helpers
         /// <summary>
         /// 执行 Insert 操作，返回刚插入的自增Id
         /// </summary>
-        internal static long ExecInsert<T>(T entity, IDbConnection connection, IDbTransaction transaction) where T : EntityBase
+        internal static long ExecInsert<T>(this T entity, IDbConnection connection, IDbTransaction transaction) where T : EntityBase
         {
             var properties = entity.GetType().GetProperties().Where(t => t.Name.ToLower() != "id");
 

@@ -1,4 +1,3 @@
-using PrileVan.Core.Utility;
 
 namespace PrileVan.Common.Base.Models
 {

@@ -5,6 +5,7 @@ namespace PrileVan.Common.Base.Models
     /// </summary>
     public enum EnumBookFairDiscountType
     {
+        NoUnSupported = 0,
         只取工号折扣 = 1,
         单品最优 = 2,
     }

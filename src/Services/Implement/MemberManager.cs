@@ -6,7 +6,6 @@ using PrileVan.Core.Dependency;
 using PrileVan.Core.Domain;
 using PrileVan.Core.Exceptions;
 using PrileVan.Core.Extensions;
-using PrileVan.Core.Helper;
 using PrileVan.EntityFrameworkCore.Repositories;
 using PrileVan.Payment;
 using DotNetCore.CAP;

@@ -1,18 +1,11 @@
-using PrileVan.Common.Base.Models.Entitys.Stores;
-using PrileVan.Common.Base.Models.Entitys.Trade;
 using PrileVan.Common.Base.Services.Interface;
 using PrileVan.Core.Dependency;
 using System;
 using PrileVan.Common.Base.Helpers;
-using PrileVan.Common.Base.Models.Dtos.Order;
 using PrileVan.Common.Base.Models.Entitys.Member;
-using PrileVan.Common.Base.Models.Entitys.Order;
-using PrileVan.Core.Configs;
 using PrileVan.Core.Domain;
 using PrileVan.Core.Exceptions;
-using PrileVan.Core.Helper;
 using PrileVan.EntityFrameworkCore.Repositories;
-using PrileVan.Core.Enums.Common;
 
 namespace PrileVan.Common.Base.Services.Implement
 {

@@ -1,13 +1,7 @@
 using PrileVan.Common.Base.Models;
 using PrileVan.Common.Base.Models.Dtos.Member;
-using PrileVan.Common.Base.Models.Entitys.ACAccount;
-using PrileVan.Common.Base.Models.Entitys.Activity;
-using PrileVan.Common.Base.Models.Entitys.Coupon;
 using PrileVan.Common.Base.Models.Entitys.Member;
-using PrileVan.Common.Base.Models.Entitys.MemberCards;
 using PrileVan.Core.Domain;
-using PrileVan.Core.Domain.Database.Models;
-using PrileVan.Core.ORM;
 using Dapper;
 using Newtonsoft.Json;
 using System.Data;
