@@ -80,3 +80,137 @@ CREATE TABLE tb_logs_job (
   execute_status INT NULL,
   content LONGTEXT NULL
 );
+
+-- warehouse stock: one stock table per store (the stores the tests and example use)
+CREATE TABLE tb_sto_whse_sku_stock101 (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  sku_id BIGINT NOT NULL DEFAULT 0,
+  product_id BIGINT NOT NULL DEFAULT 0,
+  specset VARCHAR(200) NULL,
+  whse_id BIGINT NOT NULL,
+  area_id BIGINT NOT NULL,
+  shelf_id BIGINT NOT NULL,
+  count INT NOT NULL
+);
+CREATE TABLE tb_sto_whse_sku_stock102 LIKE tb_sto_whse_sku_stock101;
+
+CREATE TABLE tb_whse_trans_sku_stock (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  sku_id BIGINT NOT NULL,
+  whse_id BIGINT NOT NULL,
+  area_id BIGINT NOT NULL,
+  shelf_id BIGINT NOT NULL,
+  count INT NOT NULL
+);
+
+-- lock sources (views in the product, plain tables here)
+CREATE TABLE v_whse_stockallot_details (
+  stockallot_id BIGINT NOT NULL,
+  out_store_id BIGINT NOT NULL,
+  out_whse_id BIGINT NOT NULL,
+  area_id BIGINT NOT NULL,
+  shelf_id BIGINT NOT NULL,
+  sku_id BIGINT NOT NULL,
+  count INT NOT NULL,
+  stock_status INT NOT NULL,
+  invalid INT NOT NULL,
+  status INT NOT NULL
+);
+
+CREATE TABLE v_whse_biz_out_in_details (
+  biz_out_in_id BIGINT NOT NULL,
+  out_store_id BIGINT NOT NULL,
+  out_whse_id BIGINT NOT NULL,
+  area_id BIGINT NOT NULL,
+  shelf_id BIGINT NOT NULL,
+  sku_id BIGINT NOT NULL,
+  count INT NOT NULL,
+  invalid INT NOT NULL,
+  status INT NOT NULL
+);
+
+CREATE TABLE v_pur_ret_order_details (
+  ret_order_id BIGINT NOT NULL,
+  store_id BIGINT NOT NULL,
+  whse_id BIGINT NOT NULL,
+  area_id BIGINT NOT NULL,
+  shelf_id BIGINT NOT NULL,
+  sku_id BIGINT NOT NULL,
+  count INT NOT NULL,
+  status INT NOT NULL
+);
+
+CREATE TABLE tb_store_order_follow (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  sku_id BIGINT NOT NULL,
+  order_status INT NOT NULL,
+  wholesale_id BIGINT NULL,
+  allocation_rec_total_count INT NULL,
+  pur_order_follow_rec_total_count INT NULL,
+  store_delivery_count INT NULL,
+  created_date DATETIME NOT NULL
+);
+
+CREATE TABLE tb_whse (id BIGINT PRIMARY KEY, store_id BIGINT NOT NULL, is_default_use TINYINT(1) NOT NULL);
+CREATE TABLE tb_whse_area (id BIGINT PRIMARY KEY, store_id BIGINT NOT NULL, is_default_use TINYINT(1) NOT NULL);
+CREATE TABLE tb_whse_area_shelf (id BIGINT PRIMARY KEY, store_id BIGINT NOT NULL, is_default_use TINYINT(1) NOT NULL);
+
+CREATE TABLE tb_whse_stock_change_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  source_biz_no VARCHAR(100) NULL,
+  source_biz_type INT NOT NULL,
+  source_biz_name VARCHAR(100) NULL,
+  change_content TEXT NULL,
+  is_changed TINYINT(1) NOT NULL,
+  create_time DATETIME NOT NULL,
+  remark VARCHAR(500) NULL
+);
+
+-- member e-wallet
+CREATE TABLE tb_mbr_card_user (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  user_id BIGINT NOT NULL,
+  balance DECIMAL(18,2) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tb_user_funds_flow (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  user_id BIGINT NOT NULL,
+  amount DECIMAL(18,2) NOT NULL,
+  trade_type INT NOT NULL,
+  balance DECIMAL(18,2) NOT NULL,
+  biz_type INT NOT NULL,
+  biz_id BIGINT NOT NULL,
+  serial_no VARCHAR(50) NULL,
+  trade_no VARCHAR(100) NULL,
+  order_no VARCHAR(100) NULL,
+  pay_method INT NOT NULL,
+  is_freeze TINYINT(1) NOT NULL,
+  is_enable TINYINT(1) NOT NULL,
+  trade_source INT NOT NULL,
+  created_date DATETIME NOT NULL,
+  store_id BIGINT NOT NULL
+);
+
+CREATE TABLE tb_user_trade_record (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  user_id BIGINT NOT NULL,
+  flow_id BIGINT NOT NULL,
+  order_no VARCHAR(100) NULL,
+  serial_no VARCHAR(50) NULL,
+  amount DECIMAL(18,2) NOT NULL,
+  trade_type INT NOT NULL,
+  biz_type INT NOT NULL,
+  pay_method INT NOT NULL,
+  content VARCHAR(500) NULL,
+  created_date DATETIME NOT NULL,
+  cert_img_path VARCHAR(500) NULL
+);
+
+-- the member's e-wallet balance, as amount
+CREATE PROCEDURE p_member_account(IN userId BIGINT)
+  SELECT IFNULL(SUM(balance), 0) AS amount FROM tb_mbr_card_user WHERE user_id = userId;
