@@ -1,12 +1,15 @@
 // The callers' side of the library, as a service of the ERP would wire it, built from the stand-ins:
-// configuration, logging, IHttpClientFactory, Redis, the EF provider (MariaDB through the SQL Server stand-in),
-// then the library's own registration (CommonBaseContainer). Shared by the tests and the example.
+// configuration, logging, IHttpClientFactory, Redis, CAP (PostgreSQL storage, in-process broker), the EF provider
+// (MariaDB through the SQL Server stand-in), then the library's own registration (CommonBaseContainer), and CAP started.
+// Shared by the tests and the example.
 using Autofac;
+using DotNetCore.CAP;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using PrileVan.Common.Base;
+using PrileVan.Stubs.Cap;
 using PrileVan.Stubs.TSql;
 
 namespace PrileVan.Stubs
@@ -23,12 +26,14 @@ namespace PrileVan.Stubs
                 ["ConnectionStrings:Main"] = $"Server=127.0.0.1;Port=3306;User ID=root;Password={password};Database=prilevan",
                 ["ConnectionStrings:Other"] = $"Server=127.0.0.1;Port=3306;User ID=root;Password={password};Database=prilevan_other",
                 ["ConnectionStrings:Redis"] = "127.0.0.1:6379,defaultDatabase=0",
+                ["ConnectionStrings:Cap"] = $"Host=127.0.0.1;Port=5432;Username=postgres;Password={password};Database=prilevan_cap",
             };
             foreach (var kv in overrides ?? new Dictionary<string, string>()) settings[kv.Key] = kv.Value;
             return new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
         }
 
-        public static IContainer Build(IConfiguration configuration)
+        /// <param name="addServices">the caller's own services, such as its CAP subscribers</param>
+        public static IContainer Build(IConfiguration configuration, Action<IServiceCollection> addServices = null)
         {
             RedisHelper.Initialization(new CSRedis.CSRedisClient(configuration.GetConnectionString("Redis")));
 
@@ -36,10 +41,18 @@ namespace PrileVan.Stubs
             services.AddSingleton(configuration);
             services.AddLogging(b => b.AddSimpleConsole().SetMinimumLevel(LogLevel.Warning));
             services.AddHttpClient();
+            services.AddCap(cap =>
+            {
+                cap.UsePostgreSql(configuration.GetConnectionString("Cap"));
+                cap.UseInProcessBroker();
+            });
+            addServices?.Invoke(services);
 
-            return CommonBaseContainer.Build(services,
+            var container = CommonBaseContainer.Build(services,
                 o => o.UseMySql(new TSqlConnection(configuration.GetConnectionString("Main")), MariaDb),
                 o => o.UseMySql(new TSqlConnection(configuration.GetConnectionString("Other")), MariaDb));
+            container.Resolve<IBootstrapper>().BootstrapAsync(CancellationToken.None).GetAwaiter().GetResult();
+            return container;
         }
 
         /// <summary>A connection to the main database through the SQL Server stand-in, for callers that hand one in.</summary>

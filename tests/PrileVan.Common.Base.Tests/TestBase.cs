@@ -1,4 +1,5 @@
 using Autofac;
+using Microsoft.Extensions.DependencyInjection;
 using PrileVan.EntityFrameworkCore.Repositories;
 using PrileVan.Stubs;
 using Xunit;
@@ -14,7 +15,7 @@ namespace PrileVan.Common.Base.Tests
     {
         protected static readonly Microsoft.Extensions.Configuration.IConfiguration Configuration = CallerHost.Configuration();
 
-        private static readonly Lazy<IContainer> Container = new(() => CallerHost.Build(Configuration));
+        private static readonly Lazy<IContainer> Container = new(() => CallerHost.Build(Configuration, services => services.AddSingleton<CapConsumer>()));
 
         protected readonly ILifetimeScope Scope = Container.Value.BeginLifetimeScope();
 
