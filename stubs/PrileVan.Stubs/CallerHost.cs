@@ -2,6 +2,8 @@
 // configuration, logging, IHttpClientFactory, Redis, CAP (PostgreSQL storage, in-process broker), the EF provider
 // (MariaDB through the SQL Server stand-in), then the library's own registration (CommonBaseContainer), and CAP started.
 // Shared by the tests and the example.
+using System.Reflection;
+using System.Runtime.Loader;
 using Autofac;
 using DotNetCore.CAP;
 using Microsoft.EntityFrameworkCore;
@@ -17,6 +19,14 @@ namespace PrileVan.Stubs
     public static class CallerHost
     {
         private static readonly ServerVersion MariaDb = ServerVersion.Parse("10.11-mariadb");
+
+        static CallerHost()
+        {
+            // DotNetCore.CAP.PostgreSql 10 is built against EF Core 10, Pomelo's MySQL provider runs on EF Core 9:
+            // bind CAP's EF Core references to the EF Core 9 that the process has.
+            AssemblyLoadContext.Default.Resolving += (context, name) =>
+                name.Name!.StartsWith("Microsoft.EntityFrameworkCore") ? context.LoadFromAssemblyName(new AssemblyName(name.Name)) : null;
+        }
 
         public static IConfiguration Configuration(IDictionary<string, string> overrides = null)
         {
