@@ -214,3 +214,28 @@ CREATE TABLE tb_user_trade_record (
 -- the member's e-wallet balance, as amount
 CREATE PROCEDURE p_member_account(IN userId BIGINT)
   SELECT IFNULL(SUM(balance), 0) AS amount FROM tb_mbr_card_user WHERE user_id = userId;
+
+-- WeCom: the SCRM corp account (other database) and the access token
+CREATE TABLE scrm_sys_corp_account (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  company_name VARCHAR(200) NOT NULL,
+  wecom_corp_id VARCHAR(100) NOT NULL,
+  wecom_agent_id VARCHAR(100) NOT NULL,
+  wecom_agent_secret VARCHAR(200) NOT NULL,
+  wecom_agent_name VARCHAR(200) NOT NULL,
+  type INT NOT NULL,
+  is_delete TINYINT(1) NOT NULL,
+  create_user_id BIGINT NOT NULL,
+  create_user_name VARCHAR(100) NULL,
+  create_time DATETIME NOT NULL,
+  update_user_id BIGINT NULL,
+  update_user_name VARCHAR(100) NULL,
+  update_time DATETIME NULL
+);
+
+CREATE TABLE tb_wx_account_ent_token (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  expires_in INT NOT NULL,
+  access_token VARCHAR(600) NULL,
+  expires_time DATETIME NOT NULL
+);

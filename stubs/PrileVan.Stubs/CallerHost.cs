@@ -1,5 +1,6 @@
 // The callers' side of the library, as a service of the ERP would wire it, built from the stand-ins:
-// configuration, logging, IHttpClientFactory, Redis, CAP (PostgreSQL storage, in-process broker), the EF provider
+// configuration (the gateway domains pointed at the gateway stand-in), logging, IHttpClientFactory (WeCom API
+// answered by its stand-in), Redis, CAP (PostgreSQL storage, in-process broker), the EF provider
 // (MariaDB through the SQL Server stand-in), then the library's own registration (CommonBaseContainer), and CAP started.
 // Shared by the tests and the example.
 using System.Reflection;
@@ -12,13 +13,23 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using PrileVan.Common.Base;
 using PrileVan.Stubs.Cap;
+using PrileVan.Stubs.Gateway;
 using PrileVan.Stubs.TSql;
+using PrileVan.Stubs.WeCom;
 
 namespace PrileVan.Stubs
 {
     public static class CallerHost
     {
         private static readonly ServerVersion MariaDb = ServerVersion.Parse("10.11-mariadb");
+
+        private static readonly Lazy<ServiceGatewayStandIn> GatewayServer = new(() => new ServiceGatewayStandIn());
+
+        /// <summary>The service gateway stand-in the settings point at, started on first use.</summary>
+        public static ServiceGatewayStandIn Gateway => GatewayServer.Value;
+
+        /// <summary>The WeCom API stand-in behind the callers' IHttpClientFactory.</summary>
+        public static WeComApiStandIn WeComApi { get; } = new("ww-standin-corp", "standin-agent-secret");
 
         static CallerHost()
         {
@@ -36,6 +47,8 @@ namespace PrileVan.Stubs
                 ["ConnectionStrings:Main"] = $"Server=127.0.0.1;Port=3306;User ID=root;Password={password};Database=prilevan",
                 ["ConnectionStrings:Other"] = $"Server=127.0.0.1;Port=3306;User ID=root;Password={password};Database=prilevan_other",
                 ["ConnectionStrings:Redis"] = "127.0.0.1:6379,defaultDatabase=0",
+                ["AppSettings:ServiceGateWayDomain"] = Gateway.Url,
+                ["AppSettings:OperationDomain"] = Gateway.Url,
                 ["ConnectionStrings:Cap"] = $"Host=127.0.0.1;Port=5432;Username=postgres;Password={password};Database=prilevan_cap",
             };
             foreach (var kv in overrides ?? new Dictionary<string, string>()) settings[kv.Key] = kv.Value;
@@ -50,7 +63,8 @@ namespace PrileVan.Stubs
             var services = new ServiceCollection();
             services.AddSingleton(configuration);
             services.AddLogging(b => b.AddSimpleConsole().SetMinimumLevel(LogLevel.Warning));
-            services.AddHttpClient();
+            services.AddHttpClient(Microsoft.Extensions.Options.Options.DefaultName)
+                .ConfigurePrimaryHttpMessageHandler(() => new WeComApiHandler(WeComApi));
             services.AddCap(cap =>
             {
                 cap.UsePostgreSql(configuration.GetConnectionString("Cap"));
