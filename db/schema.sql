@@ -239,3 +239,70 @@ CREATE TABLE tb_wx_account_ent_token (
   access_token VARCHAR(600) NULL,
   expires_time DATETIME NOT NULL
 );
+
+-- pay: the store's pay app, its terminals (B扫C = 1, H5与JSAPI = 2) and their POS bindings, pay and refund logs
+CREATE TABLE tb_sto_store (id BIGINT PRIMARY KEY, name VARCHAR(200) NULL);
+
+CREATE TABLE tb_sto_pos (id BIGINT AUTO_INCREMENT PRIMARY KEY, store_id BIGINT NOT NULL, no VARCHAR(20) NOT NULL);
+
+CREATE TABLE tb_sto_pay_base (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  provider VARCHAR(50) NOT NULL,
+  app_id VARCHAR(100) NOT NULL,
+  app_key VARCHAR(200) NOT NULL,
+  source_no VARCHAR(20) NULL
+);
+
+CREATE TABLE tb_sto_pay_terminal (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  pay_app_id BIGINT NOT NULL,
+  merchant_code VARCHAR(50) NOT NULL,
+  terminal_code VARCHAR(50) NOT NULL,
+  channel INT NOT NULL,
+  order_index INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tb_sto_pay_teriminal_pos_rel (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  pay_teriminal_id BIGINT NOT NULL,
+  pos_id BIGINT NOT NULL
+);
+
+CREATE TABLE tb_sto_pay_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  pay_amount INT NOT NULL,
+  merchant_code VARCHAR(50) NULL,
+  terminal_code VARCHAR(50) NULL,
+  pay_code VARCHAR(50) NULL,
+  pay_biz_no VARCHAR(100) NULL,
+  source_biz_no VARCHAR(100) NULL,
+  source_biz_remark VARCHAR(500) NULL,
+  extern_param TEXT NULL,
+  transaction_id VARCHAR(100) NULL,
+  third_party_name VARCHAR(50) NULL,
+  thirdparty_order_id VARCHAR(100) NULL,
+  thirdparty_pay_info VARCHAR(500) NULL,
+  thirdparty_buyer_id VARCHAR(100) NULL,
+  thirdparty_buyer_name VARCHAR(100) NULL,
+  create_time DATETIME NOT NULL,
+  status INT NOT NULL,
+  update_time DATETIME NULL,
+  reason VARCHAR(500) NULL
+);
+
+CREATE TABLE tb_sto_pay_refund_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  store_id BIGINT NOT NULL,
+  pay_log_id BIGINT NOT NULL,
+  refund_amount INT NOT NULL,
+  transaction_id VARCHAR(100) NULL,
+  serial_number VARCHAR(50) NULL,
+  refund_remark VARCHAR(50) NULL,
+  create_time DATETIME NOT NULL,
+  refund_status INT NOT NULL,
+  update_time DATETIME NULL,
+  reason VARCHAR(500) NULL
+);
