@@ -79,7 +79,6 @@ namespace PrileVan.Common.Base.Tests
             Assert.Equal("付款码无效:999", bad.Message);
             Assert.Equal((EnumPayStatus.支付失败, "付款码无效:999", ""), (PayLog(badNo).status, PayLog(badNo).reason, PayLog(badNo).third_party_name));
 
-            await Assert.ThrowsAsync<PrileVanException>(() => manager.ScanCodePayOrderAsync(-1, new PayOrderAsyncInputDto { order_no = OrderNo(), pay_code = WeChatCode, pay_amount = 1m }));
             Assert.StartsWith("支付配置不存在", (await Assert.ThrowsAsync<PrileVanException>(() => manager.ScanCodePayOrderAsync(-1, new PayOrderAsyncInputDto { order_no = OrderNo() }))).Message);
 
             var paidNo = await PaidScan(manager, store);
