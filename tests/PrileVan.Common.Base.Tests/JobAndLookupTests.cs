@@ -19,9 +19,7 @@ namespace PrileVan.Common.Base.Tests
             var name = Unique("示例任务");
             Sql("DELETE FROM tb_sys_job WHERE class_full_name=@n", new { n = typeof(SampleJob).FullName });
             var jobId = Scalar<long>("INSERT INTO tb_sys_job(name,class_full_name) VALUES(@name,@n); SELECT SCOPE_IDENTITY()", new { name, n = typeof(SampleJob).FullName });
-            return (jobId, () => Resolve<PrileVan.EntityFrameworkCore.Repositories.IRepository>()
-                .SqlQuery<(int, string)>("SELECT execute_status, content FROM tb_logs_job WHERE sys_job_id=@jobId ORDER BY id", new { jobId })
-                .Select(x => (x.Item1, x.Item2)).ToList());
+            return (jobId, () => Query<(int, string)>("SELECT execute_status, content FROM tb_logs_job WHERE sys_job_id=@jobId ORDER BY id", new { jobId }));
         }
 
         [Fact]

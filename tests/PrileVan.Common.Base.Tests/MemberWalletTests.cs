@@ -19,9 +19,8 @@ namespace PrileVan.Common.Base.Tests
 
         private decimal Balance(long userId) => Scalar<decimal>("SELECT balance FROM tb_mbr_card_user WHERE user_id=@userId", new { userId });
 
-        private (long FlowId, string Content) TradeRecord(long userId) => Resolve<PrileVan.EntityFrameworkCore.Repositories.IRepository>()
-            .SqlQuery<(long, string)>("SELECT flow_id, content FROM tb_user_trade_record WHERE user_id=@userId ORDER BY id DESC LIMIT 1", new { userId })
-            .Select(x => (x.Item1, x.Item2)).Single();
+        private (long FlowId, string Content) TradeRecord(long userId)
+            => Query<(long, string)>("SELECT flow_id, content FROM tb_user_trade_record WHERE user_id=@userId ORDER BY id DESC LIMIT 1", new { userId }).Single();
 
         private static EwalletBalanceChangeInputDto Change(long userId, int tradeType, decimal amount) => new()
         {

@@ -26,6 +26,8 @@ namespace PrileVan.Common.Base.Tests
 
         protected T Scalar<T>(string sql, object param = null) => Resolve<IRepository>().ExecuteSqlScalar<T>(sql, param);
 
+        protected List<T> Query<T>(string sql, object param = null) => Resolve<IRepository>().SqlQuery<T>(sql, param);
+
         protected static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..12];
 
         public void Dispose() => Scope.Dispose();

@@ -20,9 +20,7 @@ namespace PrileVan.Common.Base.Tests
                 new { store, skuId, productId, specset, whse, area, shelf, count });
 
         private List<(bool Changed, string Content, string Remark)> ChangeLogs(string bizNo)
-            => Resolve<PrileVan.EntityFrameworkCore.Repositories.IRepository>()
-                .SqlQuery<(bool, string, string)>("SELECT is_changed, change_content, remark FROM tb_whse_stock_change_log WHERE source_biz_no=@bizNo ORDER BY id", new { bizNo })
-                .Select(x => (x.Item1, x.Item2, x.Item3)).ToList();
+            => Query<(bool, string, string)>("SELECT is_changed, change_content, remark FROM tb_whse_stock_change_log WHERE source_biz_no=@bizNo ORDER BY id", new { bizNo });
 
         // product P: 10 -> 15 (matched by product), stock row Q: 10 -> 8 (matched by id)
         private (long Product, long StockP, long StockQ, List<WhseStockChangeItemDto> Items) PlusFiveMinusTwo()
