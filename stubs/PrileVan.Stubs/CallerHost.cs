@@ -39,7 +39,7 @@ namespace PrileVan.Stubs
                 name.Name!.StartsWith("Microsoft.EntityFrameworkCore") ? context.LoadFromAssemblyName(new AssemblyName(name.Name)) : null;
         }
 
-        public static IConfiguration Configuration(IDictionary<string, string> overrides = null)
+        public static IConfiguration Configuration()
         {
             var password = Environment.GetEnvironmentVariable("PRILEVAN_DB_PASSWORD") ?? "prilevan";
             var settings = new Dictionary<string, string>
@@ -51,7 +51,6 @@ namespace PrileVan.Stubs
                 ["AppSettings:OperationDomain"] = Gateway.Url,
                 ["ConnectionStrings:Cap"] = $"Host=127.0.0.1;Port=5432;Username=postgres;Password={password};Database=prilevan_cap",
             };
-            foreach (var kv in overrides ?? new Dictionary<string, string>()) settings[kv.Key] = kv.Value;
             return new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
         }
 
