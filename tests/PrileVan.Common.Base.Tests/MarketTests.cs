@@ -13,11 +13,12 @@ namespace PrileVan.Common.Base.Tests
                 new { name = Unique("活动"), enabled, start = start ?? DateTime.Now.AddDays(-1), end = end ?? DateTime.Now.AddDays(30) });
         }
 
-        private void Coupon(long activityId, int effectiveType, int stocks, int getStart = 0, int days = 0)
+        private long Coupon(long activityId, int effectiveType, int stocks, int getStart = 0, int days = 0)
         {
-            Sql(@"INSERT INTO tb_mkt_coupon(activity_id,type,amount,module,full_amount,effective_type,expiry_sdate,expiry_edate,get_start,days,stocks,apply_scene)
-VALUES(@activityId,1,10,2,100,@effectiveType,'2030-01-01','2030-02-01',@getStart,@days,@stocks,'pos')",
-                new { activityId, effectiveType, stocks, getStart, days });
+            DateTime? start = effectiveType == 1 ? new DateTime(2030, 1, 1) : null, end = effectiveType == 1 ? new DateTime(2030, 2, 1) : null;
+            return Scalar<long>(@"INSERT INTO tb_mkt_coupon(activity_id,type,amount,module,full_amount,effective_type,expiry_sdate,expiry_edate,get_start,days,stocks,apply_scene)
+VALUES(@activityId,1,10,2,100,@effectiveType,@start,@end,@getStart,@days,@stocks,'pos'); SELECT SCOPE_IDENTITY()",
+                new { activityId, effectiveType, start, end, stocks, getStart, days });
         }
 
         [Fact]
@@ -25,7 +26,7 @@ VALUES(@activityId,1,10,2,100,@effectiveType,'2030-01-01','2030-02-01',@getStart
         {
             var manager = Resolve<IMarketManager>();
             var fixedDates = Activity();
-            Coupon(fixedDates, effectiveType: 1, stocks: 10);
+            var fixedCoupon = Coupon(fixedDates, effectiveType: 1, stocks: 10);
 
             var coupons = manager.CreateUserCoupons(fixedDates, 3, "备注", 1, 5, "NO1", 8, "李四", 42);
 
@@ -36,13 +37,15 @@ VALUES(@activityId,1,10,2,100,@effectiveType,'2030-01-01','2030-02-01',@getStart
                 Assert.Equal(new DateTime(2030, 2, 1), c.expiry_edate);
                 Assert.Equal(21, c.serial_no.Length);
                 Assert.Equal(42, c.user_id);
+                Assert.Equal(fixedCoupon, c.coupon_id);
                 Assert.Equal(10m, c.amount);
                 Assert.StartsWith("活动", c.name);
             });
 
             var afterGet = Activity();
-            Coupon(afterGet, effectiveType: 5, stocks: 10, getStart: 1, days: 7);
+            var afterGetCoupon = Coupon(afterGet, effectiveType: 5, stocks: 10, getStart: 1, days: 7);
             var coupon = manager.CreateUserCoupons(afterGet, 1, "", 1, null, "", 8, "李四").Single();
+            Assert.Equal(afterGetCoupon, coupon.coupon_id);
             Assert.Equal(DateTime.Today.AddDays(1), coupon.expiry_sdate);
             Assert.Equal(DateTime.Today.AddDays(8), coupon.expiry_edate);
         }

@@ -115,6 +115,7 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
                 var item = new UserCoupon
                 {
                     user_id = to_user_id,
+                    coupon_id = cou.id,
                     activity_id = cou.activity_id,
                     type = cou.type,
                     module = cou.module,

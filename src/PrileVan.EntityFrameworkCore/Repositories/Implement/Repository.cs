@@ -55,8 +55,9 @@ namespace PrileVan.EntityFrameworkCore.Repositories.Implement
 
         public T SqlFirstOrDefaultAnonymousType<T>(string sql, T anonymousObj, object param = null)
         {
-            var row = Connection.QueryFirstOrDefault(sql, param, Transaction);
-            return row == null ? default : JsonConvert.DeserializeAnonymousType(JsonConvert.SerializeObject(row), anonymousObj);
+            IDictionary<string, object> row = Connection.QueryFirstOrDefault(sql, param, Transaction);
+            // a NULL column keeps the template member's default
+            return row == null ? default : JsonConvert.DeserializeAnonymousType(JsonConvert.SerializeObject(row.Where(c => c.Value != null).ToDictionary()), anonymousObj);
         }
 
         public void RunInTransaction(Action action)
