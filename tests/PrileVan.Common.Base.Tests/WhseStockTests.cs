@@ -22,6 +22,8 @@ namespace PrileVan.Common.Base.Tests
         private List<(bool Changed, string Content, string Remark)> ChangeLogs(string bizNo)
             => Query<(bool, string, string)>("SELECT is_changed, change_content, remark FROM tb_whse_stock_change_log WHERE source_biz_no=@bizNo ORDER BY id", new { bizNo });
 
+        private static string Item(long stockId, int change, int after) => $"{{\"stock_id\":{stockId},\"change_num\":{change},\"after_num\":{after}}}";
+
         // product P: 10 -> 15 (matched by product), stock row Q: 10 -> 8 (matched by id)
         private (long Product, long StockP, long StockQ, List<WhseStockChangeItemDto> Items) PlusFiveMinusTwo()
         {
@@ -47,7 +49,7 @@ namespace PrileVan.Common.Base.Tests
 
             var log = Assert.Single(ChangeLogs(bizNo));
             Assert.True(log.Changed);
-            Assert.Equal($"[{{\"stock_id\":{stockP},\"change_num\":5,\"after_num\":15}},{{\"stock_id\":{stockQ},\"change_num\":-2,\"after_num\":8}}]", log.Content);
+            Assert.Equal($"[{Item(stockP, 5, 15)},{Item(stockQ, -2, 8)}]", log.Content);
             Assert.Equal(15, manager.GetCurrentWhseProductTotalNum(Store, new[] { product }));
             Assert.Equal(0, manager.GetCurrentWhseProductTotalNum(Store, Array.Empty<long>()));
         }
@@ -56,7 +58,7 @@ namespace PrileVan.Common.Base.Tests
         public void CheckBizChangeWhseStockResult_overloads_and_a_total_that_does_not_add_up()
         {
             var manager = Resolve<IWhseStockManager>();
-            var (_, _, _, items) = PlusFiveMinusTwo();
+            var (_, stockP, stockQ, items) = PlusFiveMinusTwo();
             string wrong = Unique("CK"), single = Unique("CK"), first = Unique("CK"), second = Unique("CK");
 
             var result = manager.CheckBizChangeWhseStockResult(Store, 21, EnumWhseStockChangeSourceBizType.调架, wrong, items, null, false);
@@ -69,8 +71,8 @@ namespace PrileVan.Common.Base.Tests
 
             var tuples = new List<Tuple<string, List<WhseStockChangeItemDto>>> { new(first, items.Take(1).ToList()), new(second, items.Skip(1).ToList()) };
             Assert.True(manager.CheckBizChangeWhseStockResult(Store, 20, EnumWhseStockChangeSourceBizType.调架, tuples).Success);
-            Assert.Single(ChangeLogs(first));
-            Assert.Single(ChangeLogs(second));
+            Assert.Equal($"[{Item(stockP, 5, 15)}]", Assert.Single(ChangeLogs(first)).Content);
+            Assert.Equal($"[{Item(stockQ, -2, 8)}]", Assert.Single(ChangeLogs(second)).Content);
 
             Assert.True(manager.CheckBizChangeWhseStockResult(Store, 0, EnumWhseStockChangeSourceBizType.调架, new List<Tuple<string, List<WhseStockChangeItemDto>>>()).Success);
         }
@@ -92,13 +94,14 @@ namespace PrileVan.Common.Base.Tests
         [Fact]
         public void WhseStockChangeLogHelper_checks_on_the_callers_connection_and_rolls_back_with_it()
         {
-            var (product, _, _, items) = PlusFiveMinusTwo();
-            string kept = Unique("HP"), rolledBack = Unique("HP");
+            var (product, stockP, stockQ, items) = PlusFiveMinusTwo();
+            string kept = Unique("HP"), second = Unique("HP"), rolledBack = Unique("HP");
             using var connection = CallerHost.OpenMainConnection(Configuration);
 
             using (var transaction = connection.BeginTransaction())
             {
-                var result = WhseStockChangeLogHelper.CheckBizChangeWhseStockResult(connection, Store, 20, EnumWhseStockChangeSourceBizType.POS销售, kept, items, "it's 'quoted'", transaction);
+                var tuples = new List<Tuple<string, List<WhseStockChangeItemDto>>> { new(kept, items.Take(1).ToList()), new(second, items.Skip(1).ToList()) };
+                var result = WhseStockChangeLogHelper.CheckBizChangeWhseStockResult(connection, Store, 20, EnumWhseStockChangeSourceBizType.POS销售, tuples, "it's 'quoted'", transaction);
                 Assert.True(result.Success);
                 Assert.Equal(15, WhseStockChangeLogHelper.GetCurrentWhseProductTotalNum(connection, Store, new[] { product }, transaction));
                 transaction.Commit();
@@ -112,6 +115,8 @@ namespace PrileVan.Common.Base.Tests
             var log = Assert.Single(ChangeLogs(kept));
             Assert.True(log.Changed);
             Assert.Equal("it's 'quoted'", log.Remark);
+            Assert.Equal($"[{Item(stockP, 5, 15)}]", log.Content);
+            Assert.Equal($"[{Item(stockQ, -2, 8)}]", Assert.Single(ChangeLogs(second)).Content);
             Assert.Empty(ChangeLogs(rolledBack));
         }
 

@@ -98,11 +98,11 @@ WHERE id IN ({string.Join(",", stockIdList.Distinct())})", transaction: transact
 
             var is_changed = change_before_total + change_total == (long)whseStockDtoList.Sum(t => t.count);// 本次库存变更日志的 最终数量 是否和当前 库存表汇总 一致
 
-            List<WhseStockChangeContentItemDto> changeContentItemList = new List<WhseStockChangeContentItemDto>();
             List<WhseStockChangeLog> insertWhseStockChangeLogList = new List<WhseStockChangeLog>();
 
             change_tuple_item_list.ForEach(tuple =>
             {
+                List<WhseStockChangeContentItemDto> changeContentItemList = new List<WhseStockChangeContentItemDto>();
 
                 tuple.Item2.ForEach(changeItem =>
                 {

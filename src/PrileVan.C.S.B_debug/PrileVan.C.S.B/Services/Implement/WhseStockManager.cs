@@ -118,9 +118,9 @@ WHERE id IN ({string.Join(",", stockIdList.Distinct())})"
             bool is_changed = change_before_total + change_total == (long)whseStockDtoList.Sum(t => t.count);
 
             // 写入库存变化日志，为了提升执行速度，此处使用集合
-            List<WhseStockChangeContentItemDto> changeContentItemList = new List<WhseStockChangeContentItemDto>();
             List<WhseStockChangeLog> insertWhseStockChangeLogList = new List<WhseStockChangeLog>();
             change_tuple_item_list.ForEach(tuple => {
+                List<WhseStockChangeContentItemDto> changeContentItemList = new List<WhseStockChangeContentItemDto>();
                 tuple.Item2.ForEach(changeItem => {
                     WhseStockDto? stock = null;
                     if (changeItem.product_id > 0)
