@@ -27,12 +27,11 @@ namespace PrileVan.Common.Base.Tests
             });
         }
 
-        // the stand-in's state lives in this process: no account, token or cache from an earlier run
+        // no account, in the table or cached, from an earlier test
         public WeComTests()
         {
             Resolve<PrileVan.EntityFrameworkCore.Repositories.IOtherRepository<SysCorpAccount, long>>().ExecuteSqlRaw("DELETE FROM scrm_sys_corp_account");
-            Sql("DELETE FROM tb_wx_account_ent_token");
-            RedisHelper.Del(AccountKey, $"SCRM_WeCom__AccessToken_{CallerHost.WeComApi.CorpId}_{CallerHost.WeComApi.CorpSecret}");
+            RedisHelper.Del(AccountKey);
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 // Stand-in for the WeCom API (https://qyapi.weixin.qq.com/cgi-bin): an HttpMessageHandler that the caller's
-// IHttpClientFactory uses, so no WeCom call leaves the machine (other hosts pass through). It checks corp id and
-// secret on gettoken, issues tokens with expires_in, answers 42001 for a token a test expired, and keeps the
-// members and media it is sent.
+// IHttpClientFactory uses, so no call leaves the machine (other hosts get an error). It checks corp id and
+// secret on gettoken and issues tokens with expires_in that carry their issue time and a signature made with the
+// corp secret, so a token stays good across processes; it answers 42001 for a token past expires_in or issued
+// before a test expired them, and keeps the members and media it is sent.
 using System.Collections.Concurrent;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -18,7 +20,7 @@ namespace PrileVan.Stubs.WeCom
 
         private const int ExpiresIn = 7200;
 
-        private readonly ConcurrentDictionary<string, DateTime> _tokens = new();
+        private long _expiredBeforeTicks;
         private readonly ConcurrentDictionary<string, JObject> _users = new();
 
         public ConcurrentDictionary<string, (string FieldName, string FileName, byte[] Bytes)> Media { get; } = new();
@@ -27,10 +29,7 @@ namespace PrileVan.Stubs.WeCom
         public string CorpSecret => corpSecret;
 
         /// <summary>A test's own call: every token issued so far has expired.</summary>
-        public void ExpireTokens()
-        {
-            foreach (var token in _tokens.Keys) _tokens[token] = DateTime.MinValue;
-        }
+        public void ExpireTokens() => Interlocked.Exchange(ref _expiredBeforeTicks, DateTime.UtcNow.Ticks);
 
         public async Task<HttpResponseMessage> AnswerAsync(HttpRequestMessage request)
         {
@@ -39,8 +38,9 @@ namespace PrileVan.Stubs.WeCom
             if (path == "/gettoken") return Json(GetToken(query["corpid"], query["corpsecret"]));
 
             var token = query["access_token"];
-            if (string.IsNullOrEmpty(token) || !_tokens.TryGetValue(token, out var expires)) return Error(40014, "invalid access_token");
-            if (expires < DateTime.Now) return Error(42001, "access_token expired");
+            if (token is not { Length: 96 } || Sign(token[..32]) != token[32..]) return Error(40014, "invalid access_token");
+            var issued = Convert.ToInt64(token[..16], 16);
+            if (issued <= Interlocked.Read(ref _expiredBeforeTicks) || new DateTime(issued).AddSeconds(ExpiresIn) < DateTime.UtcNow) return Error(42001, "access_token expired");
 
             var body = request.Content == null ? Array.Empty<byte>() : await request.Content.ReadAsByteArrayAsync();
             return (request.Method.Method, path) switch
@@ -56,8 +56,8 @@ namespace PrileVan.Stubs.WeCom
         {
             if (id != corpId) return Err(40013, "invalid corpid");
             if (secret != corpSecret) return Err(40001, "invalid credential");
-            var token = Guid.NewGuid().ToString("N");
-            _tokens[token] = DateTime.Now.AddSeconds(ExpiresIn);
+            var issued = $"{DateTime.UtcNow.Ticks:x16}{Random.Shared.NextInt64():x16}";
+            var token = issued + Sign(issued);
             return Ok(new JObject { ["access_token"] = token, ["expires_in"] = ExpiresIn });
         }
 
@@ -88,6 +88,8 @@ namespace PrileVan.Stubs.WeCom
             return Error(41004, "media data missing");
         }
 
+        private string Sign(string issued) => Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(corpSecret), Encoding.UTF8.GetBytes(corpId + issued)));
+
         private static JObject Ok(JObject data)
         {
             var result = Err(0, "ok");
@@ -103,10 +105,11 @@ namespace PrileVan.Stubs.WeCom
             => new(HttpStatusCode.OK) { Content = new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json") };
     }
 
-    /// <summary>The handler the caller's IHttpClientFactory uses: WeCom requests go to the stand-in, others pass on.</summary>
-    public class WeComApiHandler(WeComApiStandIn standIn) : DelegatingHandler(new SocketsHttpHandler())
+    /// <summary>The handler the caller's IHttpClientFactory uses: WeCom requests go to the stand-in, others get an error.</summary>
+    public class WeComApiHandler(WeComApiStandIn standIn) : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            => request.RequestUri?.Host == WeComApiStandIn.Host ? standIn.AnswerAsync(request) : base.SendAsync(request, cancellationToken);
+            => request.RequestUri?.Host == WeComApiStandIn.Host ? standIn.AnswerAsync(request)
+                : Task.FromResult(new HttpResponseMessage(HttpStatusCode.BadGateway) { Content = new StringContent("no host but " + WeComApiStandIn.Host + " is served here") });
     }
 }
