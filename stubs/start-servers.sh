@@ -16,7 +16,7 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 
 service mariadb start >/dev/null 2>&1 || service mariadb restart >/dev/null
-redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --daemonize yes >/dev/null
+redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --save '' --appendonly no --daemonize yes >/dev/null
 cluster=$(pg_lsclusters -h | awk 'NR==1{print $1" "$2}')
 pg_ctlcluster $cluster start >/dev/null 2>&1 || true
 
