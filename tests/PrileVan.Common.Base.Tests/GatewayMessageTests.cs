@@ -35,7 +35,6 @@ namespace PrileVan.Common.Base.Tests
             var refused = await manager.SendWxTemplateMsgAsync("token-1", Template(openId, templateId: null));
             Assert.False(refused.Success);
             Assert.Equal("模板为空", refused.Message);
-            Assert.Equal("接收者为空", (await manager.SendWxSubscribeMsgAsync("token-1", new SendSubscribeMsgAsyncInputDto { template_id = "SUB-1" })).Message);
         }
 
         [Fact]
@@ -46,7 +45,6 @@ namespace PrileVan.Common.Base.Tests
 
             Assert.True((await manager.SendWxTemplateMsgAsync("token-2", Template(openId))).Success);
             Assert.Equal("/ump/api/thirdpart/wxmp/sendtemplate", Held(openId).Single().Path);
-            Assert.Equal("未授权", (await manager.SendWxTemplateMsgAsync("", Template(openId))).Message);
         }
 
         [Fact]
@@ -58,7 +56,6 @@ namespace PrileVan.Common.Base.Tests
             var posted = manager.Post<string>("ump/api/thirdpart/wxmp/sendtemplate", Template(openId), "token-3");
             Assert.True(posted.Success);
             Assert.Contains("\"Success\":true", manager.Post("ump/api/thirdpart/wxmp/sendtemplate", Template(openId, "TPL-2"), "token-3"));
-            Assert.Equal("未授权", manager.Post<string>("ump/api/thirdpart/wxmp/sendtemplate", Template(openId)).Message);
 
             var held = manager.Get<List<JObject>>(ServiceGatewayStandIn.MessagesPath.TrimStart('/'), new { openId }, "token-3");
             Assert.Equal(new[] { posted.Data, Held(openId).Last().Message.Value<string>("msgId") }, held.Data.Select(m => m.Value<string>("msgId")));

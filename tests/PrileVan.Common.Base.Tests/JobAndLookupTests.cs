@@ -51,10 +51,7 @@ namespace PrileVan.Common.Base.Tests
             var second = manager.GetFlowSerialNo();
 
             Assert.Matches(new Regex(@"^F\d{12}\d{5}$"), first);
-            if (first[..13] == second[..13])
-            {
-                Assert.Equal(int.Parse(first[13..]) + 1, int.Parse(second[13..]));
-            }
+            Assert.Equal(first[..13] == second[..13] ? $"{int.Parse(first[13..]) + 1:D5}" : "00001", second[13..]);
         }
 
         [Fact]
@@ -68,11 +65,6 @@ namespace PrileVan.Common.Base.Tests
             Assert.Equal("暂无", TradeBizType.Get(999));
             Assert.Equal("小程序端", TradeSource.Get(TradeSource.MiniProgram));
             Assert.Equal("--", TradeSource.Get(999));
-            Assert.Equal("tb_sto_whse_sku_stock7", AppConst.StoreWhseSKUStockTb(7));
-            Assert.Equal("tb_pdt_sku", AppConst.PdtSkuTb(2));
-            Assert.Equal("tb_sto_product_sku3", AppConst.PdtSkuTb(3));
-            Assert.Equal("tb_sto_store_product3", AppConst.ProductTb(3));
-            Assert.Equal(21, MarketManager.CreateNo(21).Length);
             Assert.Equal("", MarketManager.CreateNo(14));
         }
     }

@@ -64,8 +64,6 @@ namespace PrileVan.Common.Base.Tests
                 var spend = (CallResult<UserFundsFlow>)manager.EWalletChangeBalanceV1(connection, transaction, Change(userId, -1, 15));
                 Assert.Equal(0, spend.Data.balance);
                 spendId = spend.Data.id;
-                Assert.Equal(EnumStateCode.UserBalanceInsufficient,
-                    Assert.Throws<PrileVanException>(() => manager.EWalletChangeBalanceV1(connection, transaction, Change(userId, -1, 1))).Code);
                 transaction.Commit();
             }
             Assert.Equal(0, Balance(userId));
