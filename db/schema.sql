@@ -81,7 +81,7 @@ CREATE TABLE tb_logs_job (
   content LONGTEXT NULL
 );
 
--- warehouse stock: one stock table per store (the stores the tests and example use)
+-- warehouse stock: one stock table per store (the stores the tests use)
 CREATE TABLE tb_sto_whse_sku_stock101 (
   id BIGINT AUTO_INCREMENT PRIMARY KEY,
   store_id BIGINT NOT NULL,
