@@ -59,12 +59,16 @@ namespace PrileVan.Common.Base.Tests
         {
             var manager = Resolve<IWhseStockManager>();
             var (_, stockP, stockQ, items) = PlusFiveMinusTwo();
-            string wrong = Unique("CK"), single = Unique("CK"), first = Unique("CK"), second = Unique("CK");
+            string wrong = Unique("CK"), unknown = Unique("CK"), single = Unique("CK"), first = Unique("CK"), second = Unique("CK");
 
             var result = manager.CheckBizChangeWhseStockResult(Store, 21, EnumWhseStockChangeSourceBizType.调架, wrong, items, null, false);
             Assert.False(result.Success);
             Assert.Equal("系统库存未修改", result.Message);
             Assert.False(Assert.Single(ChangeLogs(wrong)).Changed);
+
+            // -1: the total before the change is not known
+            Assert.True(manager.CheckBizChangeWhseStockResult(Store, -1, EnumWhseStockChangeSourceBizType.调架, unknown, items).Success);
+            Assert.True(Assert.Single(ChangeLogs(unknown)).Changed);
 
             Assert.True(manager.CheckBizChangeWhseStockResult(Store, 10, EnumWhseStockChangeSourceBizType.调架, single, items[1]).Success);
             Assert.Single(ChangeLogs(single));
@@ -95,7 +99,7 @@ namespace PrileVan.Common.Base.Tests
         public void WhseStockChangeLogHelper_checks_on_the_callers_connection_and_rolls_back_with_it()
         {
             var (product, stockP, stockQ, items) = PlusFiveMinusTwo();
-            string kept = Unique("HP"), second = Unique("HP"), rolledBack = Unique("HP");
+            string kept = Unique("HP"), second = Unique("HP"), unknown = Unique("HP"), rolledBack = Unique("HP");
             using var connection = CallerHost.OpenMainConnection(Configuration);
 
             using (var transaction = connection.BeginTransaction())
@@ -104,6 +108,7 @@ namespace PrileVan.Common.Base.Tests
                 var result = WhseStockChangeLogHelper.CheckBizChangeWhseStockResult(connection, Store, 20, EnumWhseStockChangeSourceBizType.POS销售, tuples, "it's 'quoted'", transaction);
                 Assert.True(result.Success);
                 Assert.Equal(15, WhseStockChangeLogHelper.GetCurrentWhseProductTotalNum(connection, Store, new[] { product }, transaction));
+                Assert.True(WhseStockChangeLogHelper.CheckBizChangeWhseStockResult(connection, Store, -1, EnumWhseStockChangeSourceBizType.POS销售, unknown, items, null, transaction).Success);
                 transaction.Commit();
             }
             using (var transaction = connection.BeginTransaction())
@@ -117,6 +122,7 @@ namespace PrileVan.Common.Base.Tests
             Assert.Equal("it's 'quoted'", log.Remark);
             Assert.Equal($"[{Item(stockP, 5, 15)}]", log.Content);
             Assert.Equal($"[{Item(stockQ, -2, 8)}]", Assert.Single(ChangeLogs(second)).Content);
+            Assert.True(Assert.Single(ChangeLogs(unknown)).Changed);
             Assert.Empty(ChangeLogs(rolledBack));
         }
 

@@ -96,7 +96,7 @@ SELECT id,whse_id,area_id,shelf_id,specset,product_id,count FROM {AppConst.Store
 WHERE id IN ({string.Join(",", stockIdList.Distinct())})", transaction: transaction).AsList());
             }
 
-            var is_changed = change_before_total + change_total == (long)whseStockDtoList.Sum(t => t.count);// 本次库存变更日志的 最终数量 是否和当前 库存表汇总 一致
+            var is_changed = change_before_total == -1 || change_before_total + change_total == (long)whseStockDtoList.Sum(t => t.count);// 本次库存变更日志的 最终数量 是否和当前 库存表汇总 一致（变化前总数不确定传-1，不比较）
 
             List<WhseStockChangeLog> insertWhseStockChangeLogList = new List<WhseStockChangeLog>();
 

@@ -115,7 +115,7 @@ SELECT id,whse_id,area_id,shelf_id,specset,product_id,count FROM {AppConst.Store
 WHERE id IN ({string.Join(",", stockIdList.Distinct())})"
                     ));
             }
-            bool is_changed = change_before_total + change_total == (long)whseStockDtoList.Sum(t => t.count);
+            bool is_changed = change_before_total == -1 || change_before_total + change_total == (long)whseStockDtoList.Sum(t => t.count);
 
             // 写入库存变化日志，为了提升执行速度，此处使用集合
             List<WhseStockChangeLog> insertWhseStockChangeLogList = new List<WhseStockChangeLog>();
