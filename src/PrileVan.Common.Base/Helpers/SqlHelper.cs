@@ -35,19 +35,21 @@ namespace PrileVan.Common.Base.Helpers
                 }
 
 
-                if (t.PropertyType == typeof(DateTime))
+                var type = Nullable.GetUnderlyingType(t.PropertyType) ?? t.PropertyType;
+
+                if (type == typeof(DateTime))
                 {
                     value = $"'{Convert.ToDateTime(val).ToString("yyyy-MM-dd HH:mm:ss")}'";
                 }
-                else if (t.PropertyType == typeof(string))
+                else if (type == typeof(string))
                 {
                     value = $"'{Convert.ToString(val).Replace("'", "''")}'";
                 }
-                else if (t.PropertyType == typeof(bool))
+                else if (type == typeof(bool))
                 {
                     value = Convert.ToBoolean(val) ? "1" : "0";
                 }
-                else if (t.PropertyType.IsEnum)
+                else if (type.IsEnum)
                 {
                     value = Convert.ToString((int)val);
                 }
