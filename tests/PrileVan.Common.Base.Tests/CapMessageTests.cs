@@ -56,6 +56,14 @@ namespace PrileVan.Common.Base.Tests
             Assert.Null(data.miniprogram);
             Assert.NotNull(manager.GetBizChangeTemplateMsgData("已支付", "OPEN1", "t", "c", null, "wxapp", "pages/index").miniprogram);
             Assert.Throws<PrileVanException>(() => manager.GetBizChangeTemplateMsgData("已支付", "", "t", "c", null, null, null));
+
+            // no length limit in the rule, quotes and backslashes in the text
+            SetTemplateConfig(TemplateConfig.Replace("\\\"lengthLimit\\\":[4,6]", ""));
+            var unclipped = manager.GetBizChangeTemplateMsgData("已支付", "OPEN1", "他说\"好\"", "C:\\单据", null, null, null);
+            json = JsonDocument.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(unclipped.data)).RootElement;
+            Assert.Equal("他说\"好\"", json.GetProperty("thing1").GetProperty("value").GetString());
+            Assert.Equal("C:\\单据", json.GetProperty("thing2").GetProperty("value").GetString());
+            Assert.Equal(3, json.EnumerateObject().Count());
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace PrileVan.Common.Base.Services.Implement
 
             var dataVal = new { thing = title, thing2 = content, time3 = DateTime.Now.ToString("yyyy-MM-dd HH:mm") };
             dynamic dataRuleObj = JsonConvert.DeserializeObject<object>(dataRule);
-            var clipIndexMap = JsonConvert.DeserializeObject<int[]>(dataRuleObj.lengthLimit?.ToString()) ?? new int[] { };
+            var clipIndexMap = JsonConvert.DeserializeObject<int[]>(dataRuleObj.lengthLimit?.ToString() ?? "[]") ?? new int[] { };
             int rIndex = 0;
             foreach (var p in dataVal.GetType().GetProperties())
             {
@@ -113,7 +113,7 @@ namespace PrileVan.Common.Base.Services.Implement
                 {
                     p_val = p_val.Substring(0, clipIndexMap[rIndex]);
                 }
-                dataFormat = dataFormat.Replace("{{" + p.Name + "}}", p_val);
+                dataFormat = dataFormat.Replace("{{" + p.Name + "}}", JsonConvert.ToString(p_val)[1..^1]);
                 rIndex++;
             }
 
