@@ -47,7 +47,7 @@ namespace PrileVan.Stubs.WeCom
             {
                 ("POST", "/user/create") => CreateUser(JObject.Parse(Encoding.UTF8.GetString(body))),
                 ("GET", "/user/get") => _users.TryGetValue(query["userid"] ?? "", out var user) ? Json(Ok(user)) : Error(60111, "userid not found"),
-                ("POST", "/media/upload") => Upload(query["type"], body),
+                ("POST", "/media/upload") => Upload(query["type"], request.Content?.Headers.ContentType?.Parameters.FirstOrDefault(p => p.Name == "boundary")?.Value, body),
                 _ => Error(404, "api not found: " + path),
             };
         }
@@ -68,12 +68,12 @@ namespace PrileVan.Stubs.WeCom
             return _users.TryAdd(userId, user) ? Json(Err(0, "created")) : Error(60102, "userid existed");
         }
 
-        // multipart/form-data read off the wire: the boundary is the body's first line
-        private HttpResponseMessage Upload(string type, byte[] body)
+        // multipart/form-data read off the wire, split on the boundary that the Content-Type header names
+        private HttpResponseMessage Upload(string type, string boundary, byte[] body)
         {
+            if (string.IsNullOrEmpty(boundary)) return Error(41004, "media data missing: no multipart boundary");
             var text = Encoding.Latin1.GetString(body);
-            var delimiter = text[..text.IndexOf("\r\n", StringComparison.Ordinal)];
-            foreach (var part in text.Split(delimiter).Skip(1).Where(p => !p.StartsWith("--")))
+            foreach (var part in text.Split("--" + boundary.Trim('"')).Skip(1).Where(p => !p.StartsWith("--")))
             {
                 var headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
                 var headers = part[..headerEnd];

@@ -384,8 +384,9 @@ namespace PrileVan.Common.Base.Services.Implement
 
                 using (MultipartFormDataContent content = new MultipartFormDataContent())
                 {
+                    var boundary = content.Headers.ContentType.Parameters.First(p => p.Name == "boundary").Value.Trim('"');
                     content.Headers.Remove("Content-Type");
-                    content.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data");
+                    content.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
                     using (ByteArrayContent contentByte = new ByteArrayContent(bytes))
                     {
                         content.Add(contentByte);
