@@ -101,6 +101,14 @@ namespace PrileVan.Common.Base.Tests
             var paid = await manager.QueryPayAsync(store, orderNo);
             Assert.True(paid.Data.isPaySuccess);
             Assert.Equal((EnumPayStatus.支付成功, paid.Data.orderId), (PayLog(orderNo).status, PayLog(orderNo).transaction_id));
+
+            // paid, and its refund period already ended when queried
+            var finishedNo = OrderNo();
+            await manager.ScanCodePayOrderAsync(store, new PayOrderAsyncInputDto { order_no = finishedNo, pay_code = WeChatCode, pay_amount = 3m });
+            ChinaUMSPayChannel.BuyerPays(finishedNo);
+            ChinaUMSPayChannel.RefundPeriodEnds(finishedNo);
+            Assert.True((await manager.QueryPayAsync(store, finishedNo)).Data.isPaySuccess);
+            Assert.Equal(EnumPayStatus.支付成功, PayLog(finishedNo).status);
             await Assert.ThrowsAsync<PrileVanException>(() => manager.QueryPayAsync(store, OrderNo()));
         }
 

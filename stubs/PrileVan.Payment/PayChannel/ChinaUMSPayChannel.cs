@@ -1,7 +1,8 @@
 // Stand-in for the ChinaUMS pay gateway (银联商务) and its client: orders, refunds and transactions are kept in
 // memory (static: PayManager news a channel per call) and every answer is computed from them. An order stays unpaid
 // until its buyer pays, and only a test's or the example's own call to BuyerPays makes the buyer pay: before the
-// submit, the order is paid at once; after it, on the next query. It refuses what the gateway refuses: a pay code
+// submit, the order is paid at once; after it, on the next query. A test's call to RefundPeriodEnds finishes a paid
+// trade (TRADE_FINISHED). It refuses what the gateway refuses: a pay code
 // that is no wallet's, an unknown order, a refund past what was paid, a WeChat pay without open id.
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -31,6 +32,7 @@ namespace PrileVan.Payment.PayChannel
 
         private static readonly ConcurrentDictionary<string, Order> Orders = new();
         private static readonly ConcurrentDictionary<string, bool> BuyersWhoPaid = new();
+        private static readonly ConcurrentDictionary<string, bool> RefundPeriodsEnded = new();
         private static readonly List<Transaction> Transactions = new();
 
         private string _appId;
@@ -38,6 +40,9 @@ namespace PrileVan.Payment.PayChannel
 
         /// <summary>The buyer of the order pays it (a test's or the example's own call).</summary>
         public static void BuyerPays(string merchantOrderId) => BuyersWhoPaid[merchantOrderId] = true;
+
+        /// <summary>The refund period of the order's trade ends: once paid, it is finished (a test's own call).</summary>
+        public static void RefundPeriodEnds(string merchantOrderId) => RefundPeriodsEnded[merchantOrderId] = true;
 
         public void InitApp(string appId, string appKey)
         {
@@ -134,7 +139,7 @@ namespace PrileVan.Payment.PayChannel
                 errCode = "00",
                 queryFlag = "Y",
                 merchantOrderId = order.OrderId,
-                orderStatus = order.Paid ? "TRADE_SUCCESS" : "WAIT_BUYER_PAY",
+                orderStatus = !order.Paid ? "WAIT_BUYER_PAY" : RefundPeriodsEnded.ContainsKey(order.OrderId) ? "TRADE_FINISHED" : "TRADE_SUCCESS",
                 queryResCode = order.Paid ? "0" : "3",
             }, order));
         }

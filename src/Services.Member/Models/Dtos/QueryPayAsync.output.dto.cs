@@ -6,7 +6,7 @@ namespace PrileVan.Common.Base.Models.Dtos.Pay
     {
         public bool isPaySuccess
         {
-            get => "TRADE_SUCCESS".Equals(orderStatus);
+            get => "TRADE_SUCCESS".Equals(orderStatus) || "TRADE_FINISHED".Equals(orderStatus);
         }
         public bool isPayPending
         {

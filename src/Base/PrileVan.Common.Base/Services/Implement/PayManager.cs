@@ -305,7 +305,7 @@ WHERE c.store_id=@storeId AND c.no=@no", new { storeId = storeId, no = posNo });
             _logger.LogInformation($"查询支付响应[{payLog.source_biz_no}-{payLog.store_id}]：" + JsonConvert.SerializeObject(output));
             if (output.IsResultSuccess || (output.errCode == "ER" && output.queryFlag == "Y"))
             {
-                if ("TRADE_SUCCESS".Equals(output.orderStatus))
+                if ("TRADE_SUCCESS".Equals(output.orderStatus) || "TRADE_FINISHED".Equals(output.orderStatus))
                 {
                     if (_pendingPayStatus.Contains(payLog.status))
                     {
