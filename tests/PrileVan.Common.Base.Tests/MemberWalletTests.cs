@@ -1,3 +1,4 @@
+using Autofac;
 using PrileVan.Common.Base.Models.Dtos.Member;
 using PrileVan.Common.Base.Models.Entitys.Member;
 using PrileVan.Common.Base.Services.Interface;
@@ -29,7 +30,7 @@ namespace PrileVan.Common.Base.Tests
         };
 
         [Fact]
-        public void EWalletChangeBalanceV2_moves_the_balance_with_flow_and_trade_record()
+        public async Task EWalletChangeBalanceV2_moves_the_balance_with_flow_and_trade_record()
         {
             var manager = Resolve<IMemberManager>();
             var userId = Member(100);
@@ -47,6 +48,20 @@ namespace PrileVan.Common.Base.Tests
             Assert.Equal(EnumStateCode.UserBalanceInsufficient, Assert.Throws<PrileVanException>(() => manager.EWalletChangeBalanceV2(Change(userId, -1, 71))).Code);
             Assert.Throws<PrileVanException>(() => manager.EWalletChangeBalanceV2(Change(userId, 0, 1)));
             Assert.Equal(70, Balance(userId));
+
+            // two debits of 60 at once: only one finds the balance
+            var racer = Member(100);
+            using var start = new Barrier(2);
+            var debits = Enumerable.Range(0, 2).Select(_ => Task.Run(() =>
+            {
+                using var scope = Scope.BeginLifetimeScope();
+                var racing = scope.Resolve<IMemberManager>();
+                start.SignalAndWait();
+                try { return racing.EWalletChangeBalanceV2(Change(racer, -1, 60)).Success; }
+                catch (PrileVanException) { return false; }
+            }));
+            Assert.Equal(new[] { false, true }, (await Task.WhenAll(debits)).Order());
+            Assert.Equal(40, Balance(racer));
         }
 
         [Fact]

@@ -172,6 +172,8 @@ namespace PrileVan.Common.Base.Services.Implement
         /// <returns></returns>
         public CallResult EWalletChangeBalanceV2(EwalletBalanceChangeInputDto inputDto)
         {
+            //同一会员的余额变更逐个执行，避免并发扣款都通过余额检查
+            using var balanceLock = RedisHelper.Lock("ewallet_change_balance:" + inputDto.user_id, 10) ?? throw new PrileVanException("电子钱包余额变更繁忙，请稍后重试");
             var balance = this.GetBalanceV2(inputDto.user_id);
             var result = CheckAndSetEWalletPayEntity(balance, inputDto);
             if (!result.Success)
@@ -405,7 +407,7 @@ namespace PrileVan.Common.Base.Services.Implement
         /// <returns></returns>
         private static string GetRandomNum(int len)
         {
-            var rand = new Random((int)DateTime.Now.Ticks);
+            var rand = Random.Shared;
             string s = string.Empty;
             for (int i = 0; i < len; i++)
             {
