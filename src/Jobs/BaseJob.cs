@@ -42,6 +42,7 @@ namespace PrileVan.Common.Base.Job
                 {
                     var jobLogRepository = scope.Resolve<IRepository<JobLog, long>>();
                     var startJobLog = GetJobLog(jobLogRepository);
+                    var taskName = startJobLog.content;
                     try
                     {
                         logger.LogInformation($"{startJobLog.content} - 开始执行...");
@@ -54,7 +55,7 @@ namespace PrileVan.Common.Base.Job
                     }
                     catch (Exception e)
                     {
-                        startJobLog.content += " - 执行出错:" + e.Message + e.InnerException?.Message;
+                        startJobLog.content = taskName + " - 执行出错:" + e.Message + e.InnerException?.Message;
                         startJobLog.execute_status = 99;
                         jobLogRepository.Insert(startJobLog, true);
                         throw;

@@ -12,7 +12,9 @@ namespace PrileVan.Core.Domain
 
         [Description("服务器内部错误")]
         InternalServerError = 500,
+        [Description("服务器内部错误")]
         INTERNAL_SERVER_ERROR = InternalServerError,
+        [Description("服务器内部错误")]
         ServerException = InternalServerError,
 
         [Description("余额不足")]

@@ -88,7 +88,7 @@ public class BizRuleManager : IBizRuleManager, IDependency
                 throw new PrileVanException("未知的限期退货处理关键时间点类型", EnumStateCode.InternalServerError);
         }
 
-        if (!string.IsNullOrEmpty(deadLineCatgItem.deadline_month) && !string.IsNullOrEmpty(deadLineCatgItem.deadline_day))
+        if (deadLineCatgItem.time_point_type != TIME_POINT_UNLIMITED && !string.IsNullOrEmpty(deadLineCatgItem.deadline_month) && !string.IsNullOrEmpty(deadLineCatgItem.deadline_day))
         {
             var configuredDeadline = GetValidDeadLineDate(calculatedDate.Year, deadLineCatgItem);
 

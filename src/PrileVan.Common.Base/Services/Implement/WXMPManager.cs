@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Autofac;
+using CSRedis;
 using PrileVan.Common.Base.Helpers;
 using PrileVan.Common.Base.Models.Dtos.WechatMP;
 using PrileVan.Common.Base.Services.Interface;
@@ -155,12 +156,11 @@ namespace PrileVan.Common.Base.Services.Implement
                     if (isDeduplication)
                     {
                         var repeatFlagCK = $"push_wxmp_template_msg_repeat:{dataFlag}";
-                        if (RedisHelper.Exists(repeatFlagCK))
+                        if (!RedisHelper.Set(repeatFlagCK, 1, deduplicationOfSecond, RedisExistence.Nx))
                         {
                             _logger.LogWarning($"已触发防重:{title}|{content}");
                             return false;
                         }
-                        RedisHelper.Set(repeatFlagCK, 1, deduplicationOfSecond);
                     }
                     else
                     {

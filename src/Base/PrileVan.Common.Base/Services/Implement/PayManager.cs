@@ -89,6 +89,7 @@ ORDER BY order_index
                 {
                     // 如果过期，则数据更新
                     is_reset_list = true;
+                    lock (_lockObj) { _terminalPosList.Remove(terminalCodeListItem); }
                 }
                 else
                 {
@@ -129,6 +130,7 @@ ORDER BY order_index
             {
                 // 如果过期，则数据更新
                 is_reset_list = true;
+                lock (_lockObj) { _terminalChannelList.Remove(terminalCodeListItem); }
             }
             else
             {

@@ -68,11 +68,11 @@ namespace PrileVan.Common.Base.Services.Implement
                     paramBuilder.Append($"{propertyInfo.Name}={HttpUtility.UrlEncode(propertyInfo.GetValue(param)?.ToString())}&");
                 }
 
-                if (!url.EndsWith("?") && !url.EndsWith("&"))
+                if (!url.Contains('?'))
                 {
                     paramBuilder.Insert(0, "?");
                 }
-                else if (url.EndsWith("&"))
+                else if (!url.EndsWith("?"))
                 {
                     paramBuilder.Insert(0, "&");
                 }

@@ -2,6 +2,7 @@ using PrileVan.Common.Base.Helpers;
 using PrileVan.Common.Base.Models;
 using PrileVan.Common.Base.Services.Interface;
 using PrileVan.Core.Dependency;
+using CSRedis;
 using DotNetCore.CAP;
 
 using Microsoft.Extensions.Logging;
@@ -33,12 +34,11 @@ namespace PrileVan.Common.Base.Services.Implement
             string redisrepeatCheckKey="push_biz_msg_repeat:"+ msgNoRepeatKey;
 
             //重复判断，30秒内同内容只发送1条（内容取MD5作为防重键）
-            if (RedisHelper.Exists(redisrepeatCheckKey))
+            if (!RedisHelper.Set(redisrepeatCheckKey, 1, 30, RedisExistence.Nx)) //30秒内相同内容进行防重操作，没有30秒的设置是业务上极端的情况引起避免
             {
                 logger.LogWarning($"已触发防重:{type.ToDescription()}{bizId}|{content}");
                 return;
             }
-            RedisHelper.Set(redisrepeatCheckKey, 1, 30); //30秒内相同内容进行防重操作，没有30秒的设置是业务上极端的情况引起避免
 
             //发送到cap中处理
             _capPublisher.Publish("sys.biz.msg.generate", new

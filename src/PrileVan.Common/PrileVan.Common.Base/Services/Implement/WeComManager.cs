@@ -261,6 +261,7 @@ namespace PrileVan.Common.Base.Services.Implement
                 {
                     string error = $"{apiDescription}请求失败，错误码：{responseMessage.StatusCode}，错误信息：{responseMessage.ReasonPhrase}";
                     writeErrorLog(null, $"{error},requestErroCount:{requestErroCount}", fullUrl, requestBody, responseStr);
+                    responseMessage.Dispose();
                     if ((++requestErroCount) > 3)
                     {
                         throw new PrileVanException(error);
