@@ -46,9 +46,9 @@ namespace PrileVan.Common.Base.Models
         public static Dictionary<int, string> List = new Dictionary<int, string>()
         {
             { SVCardR,"储值充值"},
-            {5,"微信小程序充值" },
+            {WeChatMiniR,"微信小程序充值" },
             { BuyC,"线下购买商品消费"},
-            { 15,"购买商品消费" },
+            { BuyCOnLine,"购买商品消费" },
             {BuyCourse,"购买课程"},
             {Refund,"退款" },
             { BuyMall,"小程序商城" },               {RechargeMall,"商城充值"},

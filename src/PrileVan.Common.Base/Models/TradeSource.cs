@@ -17,10 +17,10 @@ namespace PrileVan.Common.Base.Models
         public const int OtherReceive = 300;
         public static Dictionary<int, string> List = new Dictionary<int, string>()
         {
-                 {1,"收银POS端" },
-                { 2, "咖啡收银POS端"},
-                { TradeSource.MiniProgram,"小程序端"},
-                { 20, "商米机端"},
+                 {POS,"收银POS端" },
+                { CoffeePOS, "咖啡收银POS端"},
+                { MiniProgram,"小程序端"},
+                { SunMi, "商米机端"},
                 { Admin, "后台系统端"},
                 { Mall, "小程序商城" },
         };

@@ -1,4 +1,5 @@
 using Autofac;
+using PrileVan.Common.Base.Models;
 using PrileVan.Common.Base.Models.Dtos.Member;
 using PrileVan.Common.Base.Models.Entitys.Member;
 using PrileVan.Common.Base.Services.Interface;
@@ -75,7 +76,7 @@ namespace PrileVan.Common.Base.Services.Implement
             {
                 user_id = inputDto.user_id,
                 store_id = inputDto.store_id,
-                pay_method = 31,
+                pay_method = PayMethod.EWallet,
                 serial_no = CreateNo19(inputDto.trade_type == -1 ? "U" : "E"),
                 order_no = inputDto.biz_no,
                 trade_no = string.IsNullOrEmpty(inputDto.trade_no) ? inputDto.biz_no : inputDto.trade_no,
@@ -96,28 +97,28 @@ namespace PrileVan.Common.Base.Services.Implement
             var content = string.Empty;
             switch (inputDto.trade_source)
             {
-                case 1:
+                case TradeSource.POS:
                     content = "线下POS订单";
                     break;
-                case 2:
+                case TradeSource.CoffeePOS:
                     content = "咖啡POS订单";
                     break;
-                case 5:
+                case TradeSource.MiniProgram:
                     content = "小程序订单";
                     break;
-                case 10:
+                case TradeSource.App:
                     content = "App订单";
                     break;
-                case 15:
+                case TradeSource.WeChatH5:
                     content = "H5订单";
                     break;
-                case 20:
+                case TradeSource.SunMi:
                     content = "商米机订单";
                     break;
-                case 25:
+                case TradeSource.Admin:
                     content = "管理后台";
                     break;
-                case 200:
+                case TradeSource.Mall:
                     content = "商城后台";
                     break;
 

@@ -1,4 +1,5 @@
 using PrileVan.Common.Base.Helpers;
+using PrileVan.Common.Base.Models;
 using PrileVan.Common.Base.Models.Dtos.WeCom;
 using PrileVan.Common.Base.Models.Entitys.WeCom;
 using PrileVan.Common.Base.Services.Interface;
@@ -48,7 +49,7 @@ namespace PrileVan.Common.Base.Services.Implement
         /// <returns></returns>
         public async Task<SysCorpAccount> GetSysCorpAccountAsync()
         {
-            string redisKey = "SCRM_WeCom__Sys_Corp_Account";
+            string redisKey = WeComConst.WECOM_REDIS_CACHE_KEY_PREFIX + "_Sys_Corp_Account";
 
             //redis中获取
             if (await RedisHelper.ExistsAsync(redisKey))
@@ -85,7 +86,7 @@ namespace PrileVan.Common.Base.Services.Implement
             var sysCorpAccount = await GetSysCorpAccountAsync();
 
             string result = string.Empty;
-            string redisKey = $"SCRM_WeCom__AccessToken_{sysCorpAccount.wecom_corp_id}_{sysCorpAccount.wecom_agent_secret}";
+            string redisKey = $"{WeComConst.WECOM_REDIS_CACHE_KEY_PREFIX}_AccessToken_{sysCorpAccount.wecom_corp_id}_{sysCorpAccount.wecom_agent_secret}";
             var redisLockKey = redisKey + "_lock";
             result =await RedisHelper.GetAsync<string>(redisKey);
             if (!string.IsNullOrEmpty(result)&&!isForceRefresh)
@@ -105,7 +106,7 @@ namespace PrileVan.Common.Base.Services.Implement
                 //如果实体为空，或者过期了，那么需要重新获取
                 if (((entity == null || (entity.expires_time < now))) || isForceRefresh)
                 {
-                    url = $"https://qyapi.weixin.qq.com/cgi-bin/gettoken?corpid={sysCorpAccount.wecom_corp_id}&corpsecret={sysCorpAccount.wecom_agent_secret}";
+                    url = $"{WeComConst.WECOM_URL_PREFIX}/gettoken?corpid={sysCorpAccount.wecom_corp_id}&corpsecret={sysCorpAccount.wecom_agent_secret}";
                     responseStr = await (await _httpClient.GetAsync(url)).Content.ReadAsStringAsync();
 
                     Action<Exception, string> act = (ex,msg) =>
@@ -226,7 +227,7 @@ namespace PrileVan.Common.Base.Services.Implement
                     throw new PrileVanException("获取企微AccessToken失败");
                 }
 
-                fullUrl = "https://qyapi.weixin.qq.com/cgi-bin" + apiPath + "?access_token=" + accessToken;
+                fullUrl = WeComConst.WECOM_URL_PREFIX + apiPath + "?access_token=" + accessToken;
                 if (urlParamDic != null)
                 {
                     if (urlParamDic.Count() > 0)
@@ -305,7 +306,7 @@ namespace PrileVan.Common.Base.Services.Implement
                     break;
                 }
 
-                if (read.errcode != 42001 || handleCount >= 1)
+                if (read.errcode != 42001 || handleCount >= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT)
                 {
                     string error = $"{apiDescription}失败,错误码：{read.errcode}，错误信息：{read.errmsg}";
                     writeErrorLog(null, error, fullUrl, requestBody, responseStr);
@@ -320,7 +321,7 @@ namespace PrileVan.Common.Base.Services.Implement
 
                 handleCount++;
 
-            } while (handleCount <= 1);//这里使用1表示：刷新accessToken后重新执行请求
+            } while (handleCount <= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT);//刷新accessToken后重新执行请求
             return responseStr;
         }
 
@@ -374,7 +375,7 @@ namespace PrileVan.Common.Base.Services.Implement
                 {
                     throw new PrileVanException("获取企微AccessToken失败");
                 }
-                string fullUrl = "https://qyapi.weixin.qq.com/cgi-bin" + apiPath + "?access_token=" + accessToken;
+                string fullUrl = WeComConst.WECOM_URL_PREFIX + apiPath + "?access_token=" + accessToken;
                 if (urlParamDic != null)
                 {
                     foreach (var kv in urlParamDic)
@@ -453,7 +454,7 @@ namespace PrileVan.Common.Base.Services.Implement
                             return resData;
                         }
 
-                        if (read.errcode != 42001 || handleCount >= 1)
+                        if (read.errcode != 42001 || handleCount >= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT)
                         {
                             string error = $"{apiDescription}失败,错误码：{read.errcode}，错误信息：{read.errmsg}";
                             writeErrorLog(null, error, fullUrl, JsonConvert.SerializeObject(content), responseStr);
@@ -463,7 +464,7 @@ namespace PrileVan.Common.Base.Services.Implement
                         handleCount++;
                     }
                 }
-            } while (handleCount <= 1);//失败会重试1次
+            } while (handleCount <= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT);//失败会重试1次
 
 
             T resData1 = JsonConvert.DeserializeAnonymousType(responseStr, anonymousObj);
