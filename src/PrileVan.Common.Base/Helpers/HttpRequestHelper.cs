@@ -30,8 +30,8 @@ namespace PrileVan.Common.Base.Helpers
                 {
                     wc.Headers[HttpRequestHeader.Authorization] = token;
                 }
-                var httpResult = JsonConvert.SerializeObject(param,new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" });
-                var result = wc.UploadData(url, Encoding.UTF8.GetBytes(httpResult));
+                var requestBody = JsonConvert.SerializeObject(param,new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" });
+                var result = wc.UploadData(url, Encoding.UTF8.GetBytes(requestBody));
                 if (result == null)
                     throw new Exception("响应为空");
                 var content = Encoding.UTF8.GetString(result);

@@ -25,8 +25,8 @@ public class ConfigManager : IConfigManager, IDependency
         var configValue = RedisHelper.Get($"sys_config_param:{key}");
         if (string.IsNullOrEmpty(configValue))
         {
-            const string s = "SELECT config_value FROM tb_sys_config_param WHERE config_key=@config_key";
-            configValue = _repository.ExecuteSqlScalar<string>(s, new { config_key = key });
+            const string sql = "SELECT config_value FROM tb_sys_config_param WHERE config_key=@config_key";
+            configValue = _repository.ExecuteSqlScalar<string>(sql, new { config_key = key });
         }
 
         return configValue;

@@ -47,10 +47,10 @@ public class ERPOperateLogManager : IERPOperateLogManager, IDependency
         string responseContent)
     {
         var now = DateTime.Now;
-        const string s = @"UPDATE erp_operate_log 
+        const string sql = @"UPDATE erp_operate_log 
             SET is_complete=1,response_content = @response_content, complete_time = @now, update_time = @now 
             WHERE source_biz_no = @source_biz_no AND source_biz_type=@source_biz_type AND is_complete=0";
-        var rowCount = _operateLogRepository.ExecuteSqlRaw(s,
+        var rowCount = _operateLogRepository.ExecuteSqlRaw(sql,
             new
             {
                 source_biz_no = sourceBizNo,
@@ -64,10 +64,10 @@ public class ERPOperateLogManager : IERPOperateLogManager, IDependency
     public int OperateLogComplete(long id, string responseContent)
     {
         var now = DateTime.Now;
-        const string s = @"UPDATE erp_operate_log 
+        const string sql = @"UPDATE erp_operate_log 
             SET is_complete=1,response_content = @response_content, complete_time = @now, update_time = @now 
             WHERE id=@id AND is_complete=0";
-        var rowCount = _operateLogRepository.ExecuteSqlRaw(s, new { id, response_content = responseContent, now });
+        var rowCount = _operateLogRepository.ExecuteSqlRaw(sql, new { id, response_content = responseContent, now });
         return rowCount;
     }
 }

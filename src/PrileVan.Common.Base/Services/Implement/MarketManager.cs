@@ -59,9 +59,9 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
         public static string CreateNo(int len)
         {
             if (len < 15) return "";
-            var srg1 = DateTime.Now.ToString("yyMMddHHmmssff");
-            var str2 = GetRandomNum(len - srg1.Length);
-            return srg1 + str2;
+            var datePart = DateTime.Now.ToString("yyMMddHHmmssff");
+            var randomPart = GetRandomNum(len - datePart.Length);
+            return datePart + randomPart;
         }
 
         public List<UserCoupon> CreateUserCoupons(long mkt_base_id, int give_qty, string remarks, int source_type, long? source_biz_id, string source_biz_no,
@@ -69,7 +69,7 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
         {
             var mktBase = _repository.SqlFirstOrDefaultAnonymousType(@"select id,is_enable,e_time from tb_mkt_base where id = @id", new
             {
-                id = 0l,
+                id = 0L,
                 is_enable = false,
                 e_time = default(DateTime?),
             }, new
@@ -81,10 +81,10 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
             if (!mktBase.is_enable) throw new PrileVanException($"优惠券活动已关闭", Core.Domain.EnumStateCode.InternalServerError);
             if (mktBase.e_time != null && mktBase.e_time < DateTime.Now) throw new PrileVanException($"优惠券活动已过期", Core.Domain.EnumStateCode.InternalServerError);
 
-            var cou = _repository.SqlFirstOrDefaultAnonymousType(
+            var coupon = _repository.SqlFirstOrDefaultAnonymousType(
         @"SELECT id, activity_id, type, amount, module, is_register_give, full_amount, effective_type, expiry_sdate, expiry_edate, get_start, days, limit_get, stocks, apply_product, apply_store, apply_channel, apply_scene FROM tb_mkt_coupon WHERE activity_id = @activity_id", new
                 {
-                    id = 0l, activity_id = 0l, type = 1, amount = default(decimal), module = 0, is_register_give = 0, full_amount = default(decimal), effective_type = 1,
+                    id = 0L, activity_id = 0L, type = 1, amount = default(decimal), module = 0, is_register_give = 0, full_amount = default(decimal), effective_type = 1,
                     expiry_sdate = default(DateTime), expiry_edate = default(DateTime), get_start = 0, days = 0, limit_get = 0,
                     stocks = 0, apply_product = "", apply_store = "", apply_channel = "", apply_scene = "",
                 }, new
@@ -92,37 +92,37 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
                     activity_id = mkt_base_id
                 });
 
-            if (cou == null) throw new PrileVanException($"没有找到对应的活动优惠券信息", Core.Domain.EnumStateCode.InternalServerError);
-            if (cou.stocks < give_qty) throw new PrileVanException($"优惠券库存不足{give_qty}张，无法发放", Core.Domain.EnumStateCode.InternalServerError);
+            if (coupon == null) throw new PrileVanException($"没有找到对应的活动优惠券信息", Core.Domain.EnumStateCode.InternalServerError);
+            if (coupon.stocks < give_qty) throw new PrileVanException($"优惠券库存不足{give_qty}张，无法发放", Core.Domain.EnumStateCode.InternalServerError);
 
             var now = DateTime.Today;
             var now_end = now.AddDays(1).AddSeconds(-1);
-            if (cou.effective_type == 1)
+            if (coupon.effective_type == 1)
             {
-                now = cou.expiry_sdate;
-                now_end = cou.expiry_edate;
+                now = coupon.expiry_sdate;
+                now_end = coupon.expiry_edate;
             }
-            else if (cou.effective_type == 5)
+            else if (coupon.effective_type == 5)
             {//领取后多少天生效
-                now = now.AddDays(cou.get_start);
-                now_end = now.Date.AddDays(cou.days);
+                now = now.AddDays(coupon.get_start);
+                now_end = now.Date.AddDays(coupon.days);
             }
 
             var marketName = _repository.ExecuteSqlScalar<string>(@"SELECT name FROM tb_mkt_base WHERE id = @id", new { id = mkt_base_id });
-            var cs = new List<UserCoupon>();
+            var coupons = new List<UserCoupon>();
             for (var i = 0; i < give_qty; i++)
             {
                 var item = new UserCoupon
                 {
                     user_id = to_user_id,
-                    coupon_id = cou.id,
-                    activity_id = cou.activity_id,
-                    type = cou.type,
-                    module = cou.module,
-                    apply_scene = cou.apply_scene,
+                    coupon_id = coupon.id,
+                    activity_id = coupon.activity_id,
+                    type = coupon.type,
+                    module = coupon.module,
+                    apply_scene = coupon.apply_scene,
                     serial_no = CreateNo(21),
-                    full_amount = cou.full_amount,
-                    amount = cou.amount,
+                    full_amount = coupon.full_amount,
+                    amount = coupon.amount,
                     expiry_sdate = now,
                     expiry_edate = now_end,
                     created_date = DateTime.Now,
@@ -136,10 +136,10 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
                     source_order_no = source_biz_no,
                     presort_store_id = presort_store_id
                 };
-                cs.Add(item);
+                coupons.Add(item);
             }
 
-            return cs;
+            return coupons;
         }
     }
 }

@@ -152,16 +152,16 @@ namespace PrileVan.Common.Base.Services.Implement
         private decimal GetBalanceV2(long userId)
         {
             decimal balance = 0;
-            using (var reader = _repository.SqlQuery(@"execute [dbo].[p_member_account] @userId",
+            using (var table = _repository.SqlQuery(@"execute [dbo].[p_member_account] @userId",
                           new
                           {
                               userId = userId
                           },
                           commandTimeout: 0))
             {
-                if (reader.Rows.Count > 0)
+                if (table.Rows.Count > 0)
                 {
-                    balance = decimal.Parse(reader.Rows[0]["amount"].ToString());
+                    balance = decimal.Parse(table.Rows[0]["amount"].ToString());
                 }
                 return balance;
             }
@@ -207,7 +207,7 @@ namespace PrileVan.Common.Base.Services.Implement
         private decimal GetBalanceV1(IDbConnection connection, IDbTransaction transaction, long userId)
         {
             decimal balance = 0;
-            using (DataTable reader = new DataTable())
+            using (DataTable table = new DataTable())
             using (var dataReader = connection.ExecuteReader(@"execute [dbo].[p_member_account] @userId",
                           new
                           {
@@ -215,10 +215,10 @@ namespace PrileVan.Common.Base.Services.Implement
                           },
                           transaction: transaction))
             {
-                reader.Load(dataReader);
-                if (reader.Rows.Count > 0)
+                table.Load(dataReader);
+                if (table.Rows.Count > 0)
                 {
-                    balance = decimal.Parse(reader.Rows[0]["amount"].ToString());
+                    balance = decimal.Parse(table.Rows[0]["amount"].ToString());
                 }
             }
             return balance;
@@ -371,8 +371,8 @@ namespace PrileVan.Common.Base.Services.Implement
                 //Dispose后就没了，跨线程调用需要自己创建一个生命周期域，来避免
                 using (var scope = IocManager.Container.BeginLifetimeScope())
                 {
-                    var _capBus = scope.Resolve<ICapPublisher>();
-                    _capBus.Publish("account.storevaluecard.change", new
+                    var capBus = scope.Resolve<ICapPublisher>();
+                    capBus.Publish("account.storevaluecard.change", new
                     {
                         user_id,
                         to_user_id,
@@ -392,13 +392,13 @@ namespace PrileVan.Common.Base.Services.Implement
         /// <summary>
         /// 创建唯一编号
         /// </summary>
-        /// <param name="prdfix"></param>
+        /// <param name="prefix"></param>
         /// <returns></returns>
-        private static string CreateNo19(string prdfix)
+        private static string CreateNo19(string prefix)
         {
             var date = DateTime.Now.ToString("yyMMddHHmmssff");
             var inc = GetRandomNum(5);
-            return prdfix + date + inc;
+            return prefix + date + inc;
         }
 
         /// <summary>

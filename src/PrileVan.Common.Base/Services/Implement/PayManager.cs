@@ -78,14 +78,14 @@ ORDER BY order_index
             {
                 posNo = match.Groups[1].Value;
                 if (string.IsNullOrEmpty(posNo)) return terminalCode;
-                var tmp_save_time = DateTime.Now;
+                var now = DateTime.Now;
                 bool is_reset_list = false;
                 var terminalCodeListItem = _terminalPosList.FirstOrDefault(x => x.Item1 == posNo && x.Item2 == storeId);
                 if (terminalCodeListItem == null)
                 {
                     is_reset_list = true;
                 }
-                else if (terminalCodeListItem.Item4 < tmp_save_time)
+                else if (terminalCodeListItem.Item4 < now)
                 {
                     // 如果过期，则数据更新
                     is_reset_list = true;
@@ -97,7 +97,7 @@ ORDER BY order_index
                     lock (_lockObj)
                     {
                         _terminalPosList.Remove(terminalCodeListItem);
-                        _terminalPosList.Add(new Tuple<string, long, string, DateTime>(posNo, storeId, terminalCode, tmp_save_time.AddMinutes(30)));
+                        _terminalPosList.Add(new Tuple<string, long, string, DateTime>(posNo, storeId, terminalCode, now.AddMinutes(30)));
                     }
                 }
                 if (is_reset_list)
@@ -107,7 +107,7 @@ ORDER BY order_index
                     {
                         lock (_lockObj)
                         {
-                            _terminalPosList.Add(new Tuple<string, long, string, DateTime>(posNo, storeId, terminalCode, tmp_save_time.AddMinutes(30)));
+                            _terminalPosList.Add(new Tuple<string, long, string, DateTime>(posNo, storeId, terminalCode, now.AddMinutes(30)));
                         }
                     }
                 }
@@ -120,13 +120,13 @@ ORDER BY order_index
         {
             string? terminalCode = null;
             var terminalCodeListItem = _terminalChannelList.FirstOrDefault(x => x.Item1 == channel && x.Item2 == storeId);
-            var tmp_save_time = DateTime.Now;
+            var now = DateTime.Now;
             bool is_reset_list = false;
             if (terminalCodeListItem == null)
             {
                 is_reset_list = true;
             }
-            else if (terminalCodeListItem.Item4 < tmp_save_time)
+            else if (terminalCodeListItem.Item4 < now)
             {
                 // 如果过期，则数据更新
                 is_reset_list = true;
@@ -138,7 +138,7 @@ ORDER BY order_index
                 lock (_lockObj)
                 {
                     _terminalChannelList.Remove(terminalCodeListItem);
-                    _terminalChannelList.Add(new Tuple<EnumPayTerminalChannel, long, string, DateTime>(channel, storeId, terminalCode, tmp_save_time.AddDays(1)));
+                    _terminalChannelList.Add(new Tuple<EnumPayTerminalChannel, long, string, DateTime>(channel, storeId, terminalCode, now.AddDays(1)));
                 }
             }
             if (is_reset_list)
@@ -150,7 +150,7 @@ WHERE a.store_id=@store_id AND b.provider=@provider AND channel=@channel", new {
                 {
                     lock (_lockObj)
                     {
-                        _terminalChannelList.Add(new Tuple<EnumPayTerminalChannel, long, string, DateTime>(channel, storeId, terminalCode, tmp_save_time.AddDays(1)));
+                        _terminalChannelList.Add(new Tuple<EnumPayTerminalChannel, long, string, DateTime>(channel, storeId, terminalCode, now.AddDays(1)));
                     }
                 }
             }

@@ -31,10 +31,10 @@ namespace PrileVan.Common.Base.Services.Implement
         public void SendSysBizMsg(EnumSysBizMsgType type, long bizId, string content)
         {
             string msgNoRepeatKey = AlgorithmHelper.ComputeMD5Hash($"{type}|{bizId}|{content}");
-            string redisrepeatCheckKey="push_biz_msg_repeat:"+ msgNoRepeatKey;
+            string redisRepeatCheckKey="push_biz_msg_repeat:"+ msgNoRepeatKey;
 
             //重复判断，30秒内同内容只发送1条（内容取MD5作为防重键）
-            if (!RedisHelper.Set(redisrepeatCheckKey, 1, 30, RedisExistence.Nx)) //30秒内相同内容进行防重操作，没有30秒的设置是业务上极端的情况引起避免
+            if (!RedisHelper.Set(redisRepeatCheckKey, 1, 30, RedisExistence.Nx)) //30秒内相同内容进行防重操作，没有30秒的设置是业务上极端的情况引起避免
             {
                 logger.LogWarning($"已触发防重:{type.ToDescription()}{bizId}|{content}");
                 return;

@@ -31,13 +31,13 @@ public class ThirdPartManager : IThirdPartManager
     /// <returns></returns>
     public async Task<CallResult> SendWxTemplateMsgAsync(string accessToken, SendTemplateMsgAsyncInputDto inputDto)
     {
-        var baseUrl = _serviceGatewayUrl + "/ump/api/thirdpart/wxmp/sendtemplate";
+        var url = _serviceGatewayUrl + "/ump/api/thirdpart/wxmp/sendtemplate";
         using (var clt = new WebClient())
         {
             clt.Headers[HttpRequestHeader.ContentType] = "application/json";
             clt.Headers[HttpRequestHeader.ContentEncoding] = "utf-8";
             clt.Headers[HttpRequestHeader.Authorization] = accessToken;
-            var response = await clt.UploadStringTaskAsync(baseUrl,JsonConvert.SerializeObject(inputDto));
+            var response = await clt.UploadStringTaskAsync(url,JsonConvert.SerializeObject(inputDto));
             if (string.IsNullOrEmpty(response))
             {
                 throw new PrileVanException("推送模板消息响应为空", EnumStateCode.ServerException);

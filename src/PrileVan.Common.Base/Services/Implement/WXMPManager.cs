@@ -105,17 +105,17 @@ namespace PrileVan.Common.Base.Services.Implement
 
             var dataVal = new { thing = title, thing2 = content, time3 = DateTime.Now.ToString("yyyy-MM-dd HH:mm") };
             dynamic dataRuleObj = JsonConvert.DeserializeObject<object>(dataRule);
-            var clipIndexMap = JsonConvert.DeserializeObject<int[]>(dataRuleObj.lengthLimit?.ToString() ?? "[]") ?? new int[] { };
-            int rIndex = 0;
+            var lengthLimits = JsonConvert.DeserializeObject<int[]>(dataRuleObj.lengthLimit?.ToString() ?? "[]") ?? new int[] { };
+            int propertyIndex = 0;
             foreach (var p in dataVal.GetType().GetProperties())
             {
-                string p_val = p.GetValue(dataVal).ToString();
-                if (clipIndexMap.Length > 0 && clipIndexMap.Length - 1 >= rIndex && p_val.Length > clipIndexMap[rIndex])
+                string value = p.GetValue(dataVal).ToString();
+                if (lengthLimits.Length > 0 && lengthLimits.Length - 1 >= propertyIndex && value.Length > lengthLimits[propertyIndex])
                 {
-                    p_val = p_val.Substring(0, clipIndexMap[rIndex]);
+                    value = value.Substring(0, lengthLimits[propertyIndex]);
                 }
-                dataFormat = dataFormat.Replace("{{" + p.Name + "}}", JsonConvert.ToString(p_val)[1..^1]);
-                rIndex++;
+                dataFormat = dataFormat.Replace("{{" + p.Name + "}}", JsonConvert.ToString(value)[1..^1]);
+                propertyIndex++;
             }
 
             SendTemplateMsgAsyncInputDto inputDto = new SendTemplateMsgAsyncInputDto()
@@ -138,15 +138,14 @@ namespace PrileVan.Common.Base.Services.Implement
 
         public bool PushBizChangeTemplateMsg(string msgCate, string openId, string title, string content, string url, string mpAppId, string mpPath, bool isDeduplication, int deduplicationOfSecond)
         {
-            using (ILifetimeScope s = IocManager.Container.BeginLifetimeScope())
+            using (ILifetimeScope scope = IocManager.Container.BeginLifetimeScope())
             {
-                ILogger<WXMPManager> _logger = s.Resolve<ILogger<WXMPManager>>();
+                ILogger<WXMPManager> logger = scope.Resolve<ILogger<WXMPManager>>();
                 if (string.IsNullOrEmpty(msgCate))
                 {
-                    _logger.LogWarning("消息分类为空");
+                    logger.LogWarning("消息分类为空");
                     return false;
                 }
-                IRepository _repository = s.Resolve<IRepository>();
 
                 var templateMsgDto = GetBizChangeTemplateMsgData(msgCate, openId, title, content, url, mpAppId, mpPath);
 
@@ -158,7 +157,7 @@ namespace PrileVan.Common.Base.Services.Implement
                         var repeatFlagCK = $"push_wxmp_template_msg_repeat:{dataFlag}";
                         if (!RedisHelper.Set(repeatFlagCK, 1, deduplicationOfSecond, RedisExistence.Nx))
                         {
-                            _logger.LogWarning($"已触发防重:{title}|{content}");
+                            logger.LogWarning($"已触发防重:{title}|{content}");
                             return false;
                         }
                     }
@@ -171,14 +170,14 @@ namespace PrileVan.Common.Base.Services.Implement
                     RedisHelper.Set($"push_wxmp_template_msg_data:{dataFlag}", templateMsgDto, TimeSpan.FromMinutes(30));
 
                     //发送消息队列处理
-                    var capPublisher = s.Resolve<ICapPublisher>();
+                    var capPublisher = scope.Resolve<ICapPublisher>();
                     capPublisher.Publish("push.template.msg", new { msgCate = msgCate, flag = dataFlag });
 
                     return true;
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogError($"推送模板消息发生异常：" + ex.Message);
+                    logger.LogError($"推送模板消息发生异常：" + ex.Message);
                     return false;
                 }
             }

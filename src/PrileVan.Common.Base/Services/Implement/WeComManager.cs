@@ -109,7 +109,7 @@ namespace PrileVan.Common.Base.Services.Implement
                     url = $"{WeComConst.WECOM_URL_PREFIX}/gettoken?corpid={sysCorpAccount.wecom_corp_id}&corpsecret={sysCorpAccount.wecom_agent_secret}";
                     responseStr = await (await _httpClient.GetAsync(url)).Content.ReadAsStringAsync();
 
-                    Action<Exception, string> act = (ex,msg) =>
+                    Action<Exception, string> logError = (ex,msg) =>
                     {
                         string errorMsg = $"【{msg}】，请求url:{MaskSecret(url)}，响应内容：{responseStr}";
                         if (ex == null)
@@ -125,7 +125,7 @@ namespace PrileVan.Common.Base.Services.Implement
                     if (string.IsNullOrEmpty(responseStr))
                     {
                         string error = $"获取企业微信AccessToken响应为空";
-                        act(null, error);
+                        logError(null, error);
                         throw new PrileVanException(error);
                     }
 
@@ -138,13 +138,13 @@ namespace PrileVan.Common.Base.Services.Implement
                     catch (Exception ex)
                     {
                         string error = $"获取企业微信AccessToken响应反序列化异常";
-                        act(ex, error);
+                        logError(ex, error);
                         throw new PrileVanException(error);
                     }
                     if (responseDto == null)
                     {
                         string error = $"获取企业微信AccessToken响应反序列化为空";
-                        act(null, error);
+                        logError(null, error);
                         throw new PrileVanException(error);
                     }
 
@@ -152,7 +152,7 @@ namespace PrileVan.Common.Base.Services.Implement
                     if (responseDto.is_success == false)
                     {
                         string error = $"获取企业微信AccessToken失败";
-                        act(null, error);
+                        logError(null, error);
                         throw new PrileVanException(error);
                     }
 
@@ -211,7 +211,7 @@ namespace PrileVan.Common.Base.Services.Implement
         public async Task<string> ApiExecuteAsync(string apiPath, HttpMethod httpMethod, 
             string apiDescription = "",Dictionary<string,string> urlParamDic = null,object requestBody = null,bool isResponseThrowException=true)
         {
-            int requestErroCount = 0;//请求重复次数
+            int requestErrorCount = 0;//请求重复次数
             int handleCount = 0;//内部处理次数
             string accessToken = null;
             string fullUrl = "";
@@ -261,9 +261,9 @@ namespace PrileVan.Common.Base.Services.Implement
                 if (!responseMessage.IsSuccessStatusCode)
                 {
                     string error = $"{apiDescription}请求失败，错误码：{responseMessage.StatusCode}，错误信息：{responseMessage.ReasonPhrase}";
-                    writeErrorLog(null, $"{error},requestErroCount:{requestErroCount}", fullUrl, requestBody, responseStr);
+                    writeErrorLog(null, $"{error},requestErrorCount:{requestErrorCount}", fullUrl, requestBody, responseStr);
                     responseMessage.Dispose();
-                    if ((++requestErroCount) > 3)
+                    if ((++requestErrorCount) > 3)
                     {
                         throw new PrileVanException(error);
                     }
@@ -282,10 +282,10 @@ namespace PrileVan.Common.Base.Services.Implement
                     throw new PrileVanException(error);
                 }
 
-                WeComResponseBaseDto read = null;
+                WeComResponseBaseDto responseDto = null;
                 try
                 {
-                    read = JsonConvert.DeserializeObject<WeComResponseBaseDto>(responseStr);
+                    responseDto = JsonConvert.DeserializeObject<WeComResponseBaseDto>(responseStr);
                 }
                 catch(Exception ex)
                 {
@@ -294,21 +294,21 @@ namespace PrileVan.Common.Base.Services.Implement
                     throw;
                 }
 
-                if (read == null)
+                if (responseDto == null)
                 {
                     string error = apiDescription + "反序列化为空";
                     writeErrorLog(null, error, fullUrl, requestBody, responseStr);
                     throw new PrileVanException(error);
                 }
 
-                if (read.is_success)
+                if (responseDto.is_success)
                 {
                     break;
                 }
 
-                if (read.errcode != 42001 || handleCount >= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT)
+                if (responseDto.errcode != 42001 || handleCount >= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT)
                 {
-                    string error = $"{apiDescription}失败,错误码：{read.errcode}，错误信息：{read.errmsg}";
+                    string error = $"{apiDescription}失败,错误码：{responseDto.errcode}，错误信息：{responseDto.errmsg}";
                     writeErrorLog(null, error, fullUrl, requestBody, responseStr);
 
                     if (!isResponseThrowException)
@@ -364,7 +364,7 @@ namespace PrileVan.Common.Base.Services.Implement
                 fieldName = "media";
             }
 
-            int requestErroCount = 0;//请求重复次数
+            int requestErrorCount = 0;//请求重复次数
             int handleCount = 0;//内部处理次数
             string responseStr="";
 
@@ -407,8 +407,8 @@ namespace PrileVan.Common.Base.Services.Implement
                                 if (!responseMessage.IsSuccessStatusCode)
                                 {
                                     string error = $"{apiDescription}请求失败，错误码：{responseMessage.StatusCode}，错误信息：{responseMessage.ReasonPhrase}";
-                                    writeErrorLog(null, $"{error},requestErroCount:{requestErroCount}", fullUrl, JsonConvert.SerializeObject(content), responseStr);
-                                    if ((++requestErroCount) > 3)
+                                    writeErrorLog(null, $"{error},requestErrorCount:{requestErrorCount}", fullUrl, JsonConvert.SerializeObject(content), responseStr);
+                                    if ((++requestErrorCount) > 3)
                                     {
                                         throw new PrileVanException(error);
                                     }
@@ -429,21 +429,21 @@ namespace PrileVan.Common.Base.Services.Implement
                             throw new PrileVanException(error);
                         }
 
-                        WeComResponseBaseDto read = null;
+                        WeComResponseBaseDto responseDto = null;
                         try
                         {
-                            read = JsonConvert.DeserializeObject<WeComResponseBaseDto>(responseStr);
+                            responseDto = JsonConvert.DeserializeObject<WeComResponseBaseDto>(responseStr);
                         }catch(Exception ex)
                         {
                             writeErrorLog(ex, apiDescription+ "反序列化失败", fullUrl, JsonConvert.SerializeObject(content), responseStr);
                         }
 
-                        if (read == null)
+                        if (responseDto == null)
                         {
                             writeErrorLog(null, apiDescription + "反序列化为空", fullUrl, JsonConvert.SerializeObject(content), responseStr);
                             throw new PrileVanException(apiDescription+"反序列化为空");
                         }
-                        if (read.is_success)
+                        if (responseDto.is_success)
                         {
                             T resData = JsonConvert.DeserializeAnonymousType(responseStr, anonymousObj);
                             if (resData == null)
@@ -454,9 +454,9 @@ namespace PrileVan.Common.Base.Services.Implement
                             return resData;
                         }
 
-                        if (read.errcode != 42001 || handleCount >= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT)
+                        if (responseDto.errcode != 42001 || handleCount >= WeComConst.WECOM_REQUEST_RETRY_MAX_COUNT)
                         {
-                            string error = $"{apiDescription}失败,错误码：{read.errcode}，错误信息：{read.errmsg}";
+                            string error = $"{apiDescription}失败,错误码：{responseDto.errcode}，错误信息：{responseDto.errmsg}";
                             writeErrorLog(null, error, fullUrl, JsonConvert.SerializeObject(content), responseStr);
                             throw new PrileVanException(error);
                         }
@@ -478,15 +478,15 @@ namespace PrileVan.Common.Base.Services.Implement
 
         private void writeErrorLog(Exception ex,string msg,string fullUrl,object requestBody,string responseStr)
         {
-            string _msg = $"【{msg}】，请求url:{MaskSecret(fullUrl)}，响应内容：{responseStr}";
+            string errorMsg = $"【{msg}】，请求url:{MaskSecret(fullUrl)}，响应内容：{responseStr}";
             
             if (ex == null)
             {
-                _logger.LogError(_msg);
+                _logger.LogError(errorMsg);
             }
             else
             {
-                _logger.LogError(ex,_msg);
+                _logger.LogError(ex,errorMsg);
             }
         }
 
@@ -499,11 +499,11 @@ namespace PrileVan.Common.Base.Services.Implement
 
 
         //根据文件名获取media文件类型
-        static string MimeType(string fileSpec)
+        static string MimeType(string fileName)
         {
             string res;
-            string mimeType = System.IO.Path.GetExtension(fileSpec).ToLower();
-            switch (mimeType)
+            string extension = System.IO.Path.GetExtension(fileName).ToLower();
+            switch (extension)
             {
                 case ".jpg":
                 case ".jpeg":
