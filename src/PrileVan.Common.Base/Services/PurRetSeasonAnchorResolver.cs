@@ -135,7 +135,7 @@ internal static class PurRetSeasonAnchorResolver
 
     /// <summary>
     /// 按采购计划 SKU 解析学季 (isSpring, seasonYear)，优先级：school_term → sku_name。
-    /// 业务上以学年/学期为利器，不依赖送货日重算。
+    /// 业务上以学年/学期为准，不依赖送货日重算。
     /// </summary>
     internal static (bool IsSpring, int SeasonYear)? TryResolveSeasonFromSkuInfo(PurRetDeadlineSkuInfoDto? skuInfo)
     {

@@ -37,8 +37,7 @@ namespace PrileVan.Common.Base.Services.Implement
             {
                 return anonymousObj;
             }
-            var result = JsonConvert.DeserializeAnonymousType(configVal, anonymousObj);
-            return result;
+            return JsonConvert.DeserializeAnonymousType(configVal, anonymousObj);
         }
 
         /// <summary>
@@ -52,8 +51,7 @@ namespace PrileVan.Common.Base.Services.Implement
             {
                 return new List<T>();
             }
-            var result = JsonConvert.DeserializeObject<List<T>>(configVal);
-            return result;
+            return JsonConvert.DeserializeObject<List<T>>(configVal);
         }
     }
 }

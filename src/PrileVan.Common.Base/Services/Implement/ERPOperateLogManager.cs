@@ -50,7 +50,7 @@ public class ERPOperateLogManager : IERPOperateLogManager, IDependency
         const string sql = @"UPDATE erp_operate_log 
             SET is_complete=1,response_content = @response_content, complete_time = @now, update_time = @now 
             WHERE source_biz_no = @source_biz_no AND source_biz_type=@source_biz_type AND is_complete=0";
-        var rowCount = _operateLogRepository.ExecuteSqlRaw(sql,
+        return _operateLogRepository.ExecuteSqlRaw(sql,
             new
             {
                 source_biz_no = sourceBizNo,
@@ -58,7 +58,6 @@ public class ERPOperateLogManager : IERPOperateLogManager, IDependency
                 response_content = responseContent,
                 now
             });
-        return rowCount;
     }
 
     public int OperateLogComplete(long id, string responseContent)
@@ -67,7 +66,6 @@ public class ERPOperateLogManager : IERPOperateLogManager, IDependency
         const string sql = @"UPDATE erp_operate_log 
             SET is_complete=1,response_content = @response_content, complete_time = @now, update_time = @now 
             WHERE id=@id AND is_complete=0";
-        var rowCount = _operateLogRepository.ExecuteSqlRaw(sql, new { id, response_content = responseContent, now });
-        return rowCount;
+        return _operateLogRepository.ExecuteSqlRaw(sql, new { id, response_content = responseContent, now });
     }
 }

@@ -59,14 +59,13 @@ namespace PrileVan.Common.Base.Services.Implement
                 bld.AppendLine(" AND b.terminal_code=@terminal_code");
                 param.Add("terminal_code", terminal_code);
             }
-            var paySetting = _repository.SqlQuery<PaySettingDto>($@"
+            return _repository.SqlQuery<PaySettingDto>($@"
 SELECT a.app_id,a.app_key,b.merchant_code,b.terminal_code,a.source_no FROM tb_sto_pay_base a
 JOIN tb_sto_pay_terminal b ON a.id=b.pay_app_id AND a.store_id=b.store_id
 WHERE a.store_id=@store_id AND a.provider=@provider {bld}
 ORDER BY order_index
 ;", param)
                 .FirstOrDefault();
-            return paySetting;
         }
 
         private string? GetPayTerminalCodeByOrderNo(long storeId, string orderNo)
@@ -785,7 +784,7 @@ WHERE c.store_id=@storeId AND c.no=@no", new { storeId = storeId, no = posNo });
                     }
                     return CallResult.Ok<QueryRemotePayOutputDto>(new QueryRemotePayOutputDto
                     {
-                        totalAmount = (decimal)output.totalAmount,
+                        totalAmount = output.totalAmount,
                         errCode = output.errCode,
                         errMsg = output.errMsg,
                         status = output.status,
@@ -802,7 +801,7 @@ WHERE c.store_id=@storeId AND c.no=@no", new { storeId = storeId, no = posNo });
                 }
                 return CallResult.Ok(new QueryRemotePayOutputDto
                 {
-                    totalAmount = (decimal)output.totalAmount,
+                    totalAmount = output.totalAmount,
                     errCode = output.errCode,
                     errMsg = output.errMsg,
                     status = output.status,
@@ -998,7 +997,7 @@ WHERE c.store_id=@storeId AND c.no=@no", new { storeId = storeId, no = posNo });
                             ItemName=x.ItemName,
                             SkuId=x.SkuId,
                             ItemId=x.ItemId,
-                            QuantityDec= (decimal)x.QuantityDec,
+                            QuantityDec= x.QuantityDec,
                             SkuTotalPrice= x.SkuTotalPrice,
                             UnitPrice=x.UnitPrice
                         }).ToList()
