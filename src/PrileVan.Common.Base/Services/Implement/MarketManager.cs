@@ -95,17 +95,17 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
             if (coupon == null) throw new PrileVanException($"没有找到对应的活动优惠券信息", Core.Domain.EnumStateCode.InternalServerError);
             if (coupon.stocks < give_qty) throw new PrileVanException($"优惠券库存不足{give_qty}张，无法发放", Core.Domain.EnumStateCode.InternalServerError);
 
-            var now = DateTime.Today;
-            var now_end = now.AddDays(1).AddSeconds(-1);
+            var startDate = DateTime.Today;
+            var endDate = startDate.AddDays(1).AddSeconds(-1);
             if (coupon.effective_type == 1)
             {
-                now = coupon.expiry_sdate;
-                now_end = coupon.expiry_edate;
+                startDate = coupon.expiry_sdate;
+                endDate = coupon.expiry_edate;
             }
             else if (coupon.effective_type == 5)
             {//领取后多少天生效
-                now = now.AddDays(coupon.get_start);
-                now_end = now.Date.AddDays(coupon.days);
+                startDate = startDate.AddDays(coupon.get_start);
+                endDate = startDate.Date.AddDays(coupon.days);
             }
 
             var marketName = _repository.ExecuteSqlScalar<string>(@"SELECT name FROM tb_mkt_base WHERE id = @id", new { id = mkt_base_id });
@@ -123,8 +123,8 @@ AND b.is_enable=1 AND a.sys_user_id=@user_id",
                     serial_no = CreateNo(21),
                     full_amount = coupon.full_amount,
                     amount = coupon.amount,
-                    expiry_sdate = now,
-                    expiry_edate = now_end,
+                    expiry_sdate = startDate,
+                    expiry_edate = endDate,
                     created_date = DateTime.Now,
                     is_used = false,
                     name = marketName,
